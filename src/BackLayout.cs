@@ -1,0 +1,12 @@
+namespace Dalrero
+{
+    /// <summary>
+    /// Empty class with only a default constructor; it carries no data.
+    /// </summary>
+    internal class BackLayout
+    {
+        public BackLayout()
+        {
+        }
+    }
+}
