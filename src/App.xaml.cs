@@ -1,11 +1,6 @@
-using Android.Content;
-using Android.Media;
-using FFImageLoading;
-using FFImageLoading.Forms.Platform;
 using Rg.Plugins.Popup.Extensions;
 using Dalrero;
 using Dalrero.Models;
-using Dalrero.Controls;
 using Dalrero.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

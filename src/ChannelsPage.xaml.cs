@@ -126,6 +126,10 @@ namespace Dalrero
             {
                 return new Command(() =>
                 {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Navigation.PushPopupAsync(new PopupLoginView(appController));
+                    });
                 });
             }
         }

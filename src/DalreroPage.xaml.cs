@@ -937,6 +937,9 @@ namespace Dalrero
             {
                 StartLoading();
 
+                appController.iCurrentCredits = await appController.sSync.GetCredits(appController.CurrentUser.iUserID);
+                AvailableCredits.Text = appController.iCurrentCredits.ToString() + "\r\n Credits";
+
                 StopLoading();
             }
            
@@ -1176,6 +1179,10 @@ namespace Dalrero
             String sMessage = String.Format("Cheers {0} {1}, have a great day.", appController.CurrentUser.sName, appController.CurrentUser.sSurname);
 
             PopupMessage pop = new PopupMessage(sMessage, false, false);
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                Navigation.PushPopupAsync(pop);
+            });
 
 
             // Settings are cleared before CheckLoggedIn, so the header switches to the logged-out

@@ -1,4 +1,3 @@
-using Android.Content.Res;
 using Xamarin.Forms;
 
 namespace Dalrero

@@ -16,6 +16,7 @@ using Dalrero.Models;
 using Dalrero.Web;
 using Dalrero;
 using Octane.Xam.VideoPlayer;
+using SlideOverKit;
 
 namespace Dalrero
 {
@@ -1322,6 +1323,10 @@ namespace Dalrero
             if (appController.isConnected == true && appController.isLoggedIn == true)
             {
                 StartLoading();
+
+                appController.iCurrentCredits = await appController.sSync.GetCredits(appController.CurrentUser.iUserID);
+                AvailableCredits.Text = appController.iCurrentCredits.ToString() + "\r\n Credits";
+
                 StopLoading();
             }
         }

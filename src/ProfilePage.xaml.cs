@@ -1,14 +1,11 @@
 using System;
 using System.Timers;
 using Octane.Xam.VideoPlayer;
-using Octane.Xam.VideoPlayer.Source;
 using Plugin.Settings.Abstractions;
 using Rg.Plugins.Popup.Extensions;
 using SlideOverKit;
-using Dalrero.DownloadManager;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Platform.Device;
 
 namespace Dalrero
 {
@@ -190,7 +187,10 @@ namespace Dalrero
         {
             get => new Command(() =>
 			{
-			
+				Device.BeginInvokeOnMainThread(() =>
+				{
+					Navigation.PushPopupAsync(new PopupLoginView(appController));
+				});
 			});
 		}
 

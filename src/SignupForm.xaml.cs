@@ -3,14 +3,11 @@ using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using Android;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.Platform.Android;
 using Rg.Plugins.Popup.Extensions;
 
 
-using Org.Json;
 
 using System.Threading.Tasks;
 using SlideOverKit;

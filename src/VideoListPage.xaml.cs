@@ -9,8 +9,6 @@ using System.Windows.Input;
 
 using Dalrero.Helpers;
 using Dalrero.Models;
-using Dalrero.Data;
-using XLabs;
 using XLabs.Forms.Controls;
 using Rg.Plugins.Popup.Extensions;
 
@@ -509,6 +507,9 @@ namespace Dalrero
             if (appController.isConnected && appController.isLoggedIn)
             {
                 StartLoading();
+
+                appController.iCurrentCredits = await appController.sSync.GetCredits(appController.CurrentUser.iUserID);
+                AvailableCredits.Text = appController.iCurrentCredits.ToString() + "\r\n Credits";
 
                 StopLoading();
             }

@@ -1,0 +1,17 @@
+using System;
+
+namespace Dalrero
+{
+    public partial class PopupForgotPass : MessagePopupPage
+    {
+        public PopupForgotPass()
+        {
+            InitializeComponent();
+        }
+
+        private void OnClose(object sender, EventArgs e)
+        {
+            Close();
+        }
+    }
+}

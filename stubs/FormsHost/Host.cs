@@ -1,0 +1,371 @@
+// Stand-in for the Xamarin.Forms Android platform (the host that shows pages). It gives Forms its
+// platform services on one main-thread queue, finishes animations at once, lays each shown page
+// and popup out at the screen size and sends Appearing/Disappearing as the pages and popups come
+// and go. For tests and the example it also does what a person does on the device (press a
+// remote key, tap, type, pull to refresh) and prints the screen as text.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Views;
+using Octane.Xam.VideoPlayer;
+using Refractored.XamForms.PullToRefresh;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace FormsHost
+{
+    public sealed class Host : IPlatformServices
+    {
+        static readonly HttpClient Http = new HttpClient();
+        static Host current;
+        Application app;
+
+        Host(double width, double height)
+        {
+            Width = width;
+            Height = height;
+            Queue = new MainQueue();
+        }
+
+        public MainQueue Queue { get; }
+        public double Width { get; }
+        public double Height { get; }
+
+        /// <summary>How long RunUntilIdle waits for the app to settle.</summary>
+        public TimeSpan IdleTimeout { get; set; } = TimeSpan.FromSeconds(30);
+
+        /// <summary>Where remote keys go; the Android head hands them to App.KeyPressed.</summary>
+        public Func<Keycode, bool> KeyHandler { get; set; }
+
+        /// <summary>Addresses the app opened in the device's browser.</summary>
+        public List<Uri> OpenedUris { get; } = new List<Uri>();
+
+        /// <summary>Starts the platform on the calling thread, which becomes the main thread.</summary>
+        public static Host Start(double width, double height)
+        {
+            var host = new Host(width, height);
+            SynchronizationContext.SetSynchronizationContext(host.Queue);
+            Device.PlatformServices = host;
+            Device.SetIdiom(TargetIdiom.TV);
+            DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
+            PopupNavigation.Clear();
+            if (current == null)
+            {
+                PopupNavigation.Pushed += popup => current.Show(popup);
+                PopupNavigation.Removed += popup => popup.SendDisappearing();
+            }
+            current = host;
+            return host;
+        }
+
+        /// <summary>Starts the app and shows its main page, as the activity does.</summary>
+        public void Launch(Application application)
+        {
+            app = application;
+            Run(() =>
+            {
+                app.SendStart();
+                if (app.MainPage is NavigationPage navigation)
+                {
+                    navigation.Pushed += (s, e) =>
+                    {
+                        var stack = navigation.Navigation.NavigationStack;
+                        stack[stack.Count - 2].SendDisappearing();
+                        Show(e.Page);
+                    };
+                    navigation.Popped += (s, e) =>
+                    {
+                        e.Page.SendDisappearing();
+                        Show(navigation.CurrentPage);
+                    };
+                }
+                Show(app.MainPage);
+            });
+        }
+
+        /// <summary>The app goes to the background, as when the activity closes.</summary>
+        public void Sleep()
+        {
+            Run(() => app.SendSleep());
+        }
+
+        void Show(Page page)
+        {
+            var bounds = new Rectangle(0, 0, Width, Height);
+            page.Layout(bounds);
+            if (page is NavigationPage navigation)
+                navigation.CurrentPage.Layout(bounds);
+            page.SendAppearing();
+        }
+
+        /// <summary>Runs the action on the main thread, then the queue until the app is idle.</summary>
+        public bool Run(Action action)
+        {
+            action();
+            return RunUntilIdle();
+        }
+
+        public bool RunUntilIdle()
+        {
+            return Queue.RunUntil(() => Queue.IsIdle, IdleTimeout);
+        }
+
+        public bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            return Queue.RunUntil(condition, timeout);
+        }
+
+        public Page TopPage
+        {
+            get
+            {
+                Page page = app.MainPage;
+                return page is NavigationPage navigation ? navigation.CurrentPage : page;
+            }
+        }
+
+        // What a person does on the device.
+
+        public bool PressKey(Keycode key)
+        {
+            bool handled = false;
+            Run(() => handled = KeyHandler(key));
+            return handled;
+        }
+
+        /// <summary>Taps the element named so (x:Name or shown text), the n-th one where several are.</summary>
+        public void Tap(string name, int occurrence = 1)
+        {
+            Element element = Find(name, occurrence);
+            for (Element target = element; ; target = target.Parent)
+            {
+                if (target == null)
+                    throw new InvalidOperationException(name + " does not answer a tap.");
+                if (target is Button button)
+                {
+                    Run(() => button.SendClicked());
+                    return;
+                }
+                var taps = target is View view ? view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() : new List<TapGestureRecognizer>();
+                if (taps.Count > 0)
+                {
+                    Run(() => taps.ForEach(tap => tap.SendTapped((View)target)));
+                    return;
+                }
+            }
+        }
+
+        public void Type(string name, string text)
+        {
+            var entry = (InputView)Find(name, 1);
+            Run(() => entry.Text = text);
+        }
+
+        /// <summary>Pulls a pull-to-refresh layout down.</summary>
+        public void Pull(string name)
+        {
+            var layout = (PullToRefreshLayout)Find(name, 1);
+            Run(() =>
+            {
+                if (layout.IsPullToRefreshEnabled && layout.RefreshCommand != null)
+                    layout.RefreshCommand.Execute(null);
+            });
+        }
+
+        public T Find<T>(string name, int occurrence = 1) where T : Element
+        {
+            return (T)Find(name, occurrence);
+        }
+
+        Element Find(string name, int occurrence)
+        {
+            var matches = Screens().SelectMany(Descendants).Where(e => e.StyleId == name || ShownText(e) == name).ToList();
+            if (matches.Count < occurrence)
+                throw new ArgumentException("Nothing named " + name + " is on the screen.");
+            return matches[occurrence - 1];
+        }
+
+        /// <summary>The open popups, topmost first, then the page under them.</summary>
+        IEnumerable<Page> Screens()
+        {
+            return PopupNavigation.PopupStack.Reverse().Cast<Page>().Concat(new[] { TopPage });
+        }
+
+        static IEnumerable<Element> Descendants(Element element)
+        {
+            yield return element;
+            foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
+                foreach (Element descendant in Descendants(child))
+                    yield return descendant;
+        }
+
+        // The screen as text: each visible element with its name, text, image and focus.
+
+        public string Screen()
+        {
+            var text = new StringBuilder();
+            Write(text, TopPage, 0);
+            foreach (PopupPage popup in PopupNavigation.PopupStack)
+                Write(text, popup, 0);
+            return text.ToString();
+        }
+
+        static void Write(StringBuilder text, Element element, int depth)
+        {
+            if (element is VisualElement visual && (!visual.IsVisible || visual.Opacity == 0))
+                return;
+            string details = Details(element);
+            bool shown = element is Page || !string.IsNullOrEmpty(element.StyleId) || details.Length > 0;
+            if (shown)
+                text.Append(' ', depth * 2).Append(element.GetType().Name)
+                    .Append(string.IsNullOrEmpty(element.StyleId) ? "" : " " + element.StyleId).Append(details).AppendLine();
+            foreach (Element child in ((IElementController)element).LogicalChildren)
+                Write(text, child, shown ? depth + 1 : depth);
+        }
+
+        static string Details(Element element)
+        {
+            var details = new StringBuilder();
+            string shownText = ShownText(element);
+            if (element is InputView input)
+                details.Append(" entry \"").Append(input is Entry entry && entry.IsPassword ? new string('*', (input.Text ?? "").Length) : input.Text).Append('"');
+            else if (shownText != null)
+                details.Append(" \"").Append(shownText).Append('"');
+            PropertyInfo source = element.GetType().GetProperty("Source");
+            object value = source == null ? null : source.GetValue(element);
+            if (value is FileImageSource file && !string.IsNullOrEmpty(file.File))
+                details.Append(" image ").Append(file.File);
+            else if (value is UriImageSource uri)
+                details.Append(" image ").Append(uri.Uri);
+            else if (value is string address && address.Length > 0)
+                details.Append(" source ").Append(address);
+            if (element is VideoPlayer player)
+                details.Append(player.IsPlaying ? " playing " : " paused ").Append(player.CurrentTime.ToString(@"hh\:mm\:ss"));
+            if (element is ActivityIndicator indicator && indicator.IsRunning)
+                details.Append(" busy");
+            if (element is Frame frame && frame.BorderColor != Color.Default && frame.BorderColor.A > 0)
+                details.Append(" <focus>");
+            if (element is VisualElement visual && !visual.IsEnabled)
+                details.Append(" disabled");
+            return details.ToString();
+        }
+
+        static string ShownText(Element element)
+        {
+            if (element is Label label)
+                return label.Text;
+            if (element is Button button)
+                return button.Text;
+            return null;
+        }
+
+        // IPlatformServices
+
+        public bool IsInvokeRequired => Thread.CurrentThread != Queue.Thread;
+
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            Queue.Enqueue(action);
+        }
+
+        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            Queue.AddTimer(interval, callback);
+        }
+
+        public Ticker CreateTicker()
+        {
+            return new InstantTicker(Queue);
+        }
+
+        /// <summary>The device's browser: the address is recorded and printed.</summary>
+        public void OpenUriAction(Uri uri)
+        {
+            OpenedUris.Add(uri);
+            Console.WriteLine("[browser] " + uri);
+        }
+
+        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+        public string GetHash(string input) => GetMD5Hash(input);
+
+        public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input)));
+
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+        {
+            switch (size)
+            {
+                case NamedSize.Micro: return 10;
+                case NamedSize.Small: return 12;
+                case NamedSize.Large: return 18;
+                default: return 14;
+            }
+        }
+
+        public Color GetNamedColor(string name) => Color.Default;
+
+        public OSAppTheme RequestedTheme => OSAppTheme.Unspecified;
+
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Http.GetStreamAsync(uri, cancellationToken);
+
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+
+        public string RuntimePlatform => Device.Android;
+
+        public void QuitApplication()
+        {
+        }
+
+        /// <summary>Views have no native part here: their size is what they request.</summary>
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
+        {
+            return new SizeRequest(new Size(0, 0));
+        }
+
+        sealed class SystemResources : ISystemResourcesProvider
+        {
+            public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+        }
+
+        /// <summary>Ends every animation at its first tick.</summary>
+        sealed class InstantTicker : Ticker
+        {
+            readonly MainQueue queue;
+            bool enabled;
+
+            public InstantTicker(MainQueue queue)
+            {
+                this.queue = queue;
+            }
+
+            protected override void EnableTimer()
+            {
+                enabled = true;
+                queue.Enqueue(Tick);
+            }
+
+            protected override void DisableTimer()
+            {
+                enabled = false;
+            }
+
+            void Tick()
+            {
+                if (!enabled)
+                    return;
+                SendFinish();
+                if (enabled)
+                    queue.Enqueue(Tick);
+            }
+        }
+    }
+}
