@@ -149,7 +149,7 @@ namespace FormsHost
             for (Element target = element; ; target = target.Parent)
             {
                 if (target == null)
-                    throw new InvalidOperationException(name + " does not answer a tap.");
+                    throw new ArgumentException(name + " does not answer a tap.");
                 if (target is Button button)
                 {
                     Run(() => button.SendClicked());
@@ -166,14 +166,14 @@ namespace FormsHost
 
         public void Type(string name, string text)
         {
-            var entry = (InputView)Find(name, 1);
+            var entry = Find(name, 1) as InputView ?? throw new ArgumentException(name + " is not a text field.");
             Run(() => entry.Text = text);
         }
 
         /// <summary>Pulls a pull-to-refresh layout down.</summary>
         public void Pull(string name)
         {
-            var layout = (PullToRefreshLayout)Find(name, 1);
+            var layout = Find(name, 1) as PullToRefreshLayout ?? throw new ArgumentException(name + " cannot be pulled.");
             Run(() =>
             {
                 if (layout.IsPullToRefreshEnabled && layout.RefreshCommand != null)
@@ -224,7 +224,8 @@ namespace FormsHost
             if (element is VisualElement visual && (!visual.IsVisible || visual.Opacity == 0))
                 return;
             string details = Details(element);
-            bool shown = element is Page || !string.IsNullOrEmpty(element.StyleId) || details.Length > 0;
+            // Containers show only what they carry (a frame its focus); named controls always show.
+            bool shown = element is Page || details.Length > 0 || (!string.IsNullOrEmpty(element.StyleId) && !(element is Layout) && !(element is BoxView));
             if (shown)
                 text.Append(' ', depth * 2).Append(element.GetType().Name)
                     .Append(string.IsNullOrEmpty(element.StyleId) ? "" : " " + element.StyleId).Append(details).AppendLine();
@@ -317,7 +318,7 @@ namespace FormsHost
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Http.GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore(Path.Combine(Path.GetTempPath(), "forms-host-store"));
 
         public string RuntimePlatform => Device.Android;
 
@@ -329,6 +330,27 @@ namespace FormsHost
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
         {
             return new SizeRequest(new Size(0, 0));
+        }
+
+        /// <summary>The store UriImageSource keeps its cache in: a folder on this machine.</summary>
+        sealed class FolderStore : IIsolatedStorageFile
+        {
+            readonly string root;
+
+            public FolderStore(string root)
+            {
+                this.root = root;
+                Directory.CreateDirectory(root);
+            }
+
+            string Full(string path) => Path.Combine(root, path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
 
         sealed class SystemResources : ISystemResourcesProvider

@@ -1,0 +1,50 @@
+// The start. It does the Android head's part (its MainActivity) and no more: it gives the app the
+// screen size, starts the Forms platform (the host stand-in), creates and starts the App and hands
+// it the remote's keys. When a key is not handled (Back on the first page) the activity closes:
+// the app goes to sleep and the program ends.
+// Each line read is a remote key (DpadDown, DpadCenter, Back, ...), "tap NAME [N]", "type NAME TEXT"
+// or "pull NAME"; after each the screen is printed.
+using System;
+using Android.Views;
+using Dalrero;
+using FormsHost;
+
+App.ScreenWidth = 1920;
+App.ScreenHeight = 1080;
+Host host = Host.Start(App.ScreenWidth, App.ScreenHeight);
+host.KeyHandler = App.KeyPressed;
+host.Launch(new App());
+Console.WriteLine(host.Screen());
+
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+    if (words.Length == 0)
+        continue;
+    try
+    {
+        if (Enum.TryParse(words[0], out Keycode key) && Enum.IsDefined(key))
+        {
+            if (!host.PressKey(key))
+            {
+                host.Sleep();
+                return;
+            }
+        }
+        else if (words[0] == "tap" && words.Length > 1)
+            host.Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
+        else if (words[0] == "type" && words.Length > 2)
+            host.Type(words[1], words[2]);
+        else if (words[0] == "pull" && words.Length > 1)
+            host.Pull(words[1]);
+        else
+            Console.WriteLine("A line is a key (" + string.Join(", ", Enum.GetNames<Keycode>()) + "), tap NAME [N], type NAME TEXT or pull NAME.");
+    }
+    catch (ArgumentException e)
+    {
+        Console.WriteLine(e.Message);
+    }
+    Console.WriteLine(host.Screen());
+}
+host.Sleep();
