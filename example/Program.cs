@@ -41,7 +41,7 @@ while ((line = Console.ReadLine()) != null)
         else
             Console.WriteLine("A line is a key (" + string.Join(", ", Enum.GetNames<Keycode>()) + "), tap NAME [N], type NAME TEXT or pull NAME.");
     }
-    catch (ArgumentException e)
+    catch (Exception e) when (e is ArgumentException || e is TimeoutException)
     {
         Console.WriteLine(e.Message);
     }

@@ -958,6 +958,7 @@ namespace Dalrero
                                {
                                    DownloadNow.IsVisible = false;
                                    DownloadStatus.Text = "Finished Downloading - Watching Locally.";
+                                   MainPlayer.Source = DownloaderThis.LocalFilePath(vVid.sDownloadLink);
                                     // PositionPage rebuilds Tabbers from scratch, which brings
                                     // back the entries removed while downloading. DownloadNow is
                                     // then removed again because the file is local.
@@ -1193,6 +1194,7 @@ namespace Dalrero
                                             {
                                                 DownloadNow.IsVisible = false;
                                                 DownloadStatus.Text = "Finished Downloading - Watching Locally.";
+                                                MainPlayer.Source = DownloaderThis.LocalFilePath(vVid.sDownloadLink);
                                                 IsShowingDownloadsPercentage = false;
                                                 this.isMustStartDownload = false;
                                                 this.PositionPage();

@@ -27,6 +27,8 @@ namespace FormsHost
     {
         static readonly HttpClient Http = new HttpClient();
         static Host current;
+        readonly HashSet<Element> tracked = new HashSet<Element>();
+        VisualElement focused;
         Application app;
 
         Host(double width, double height)
@@ -57,6 +59,7 @@ namespace FormsHost
             Device.PlatformServices = host;
             Device.SetIdiom(TargetIdiom.TV);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
+            Ticker.SetDefault(host.CreateTicker());
             PopupNavigation.Clear();
             if (current == null)
             {
@@ -73,6 +76,7 @@ namespace FormsHost
             app = application;
             Run(() =>
             {
+                Track(app);
                 app.SendStart();
                 if (app.MainPage is NavigationPage navigation)
                 {
@@ -98,8 +102,28 @@ namespace FormsHost
             Run(() => app.SendSleep());
         }
 
+        /// <summary>Focus requests of every view under root are granted, one view focused at a time.</summary>
+        void Track(Element root)
+        {
+            if (!tracked.Add(root))
+                return;
+            root.DescendantAdded += (s, e) => Track(e.Element);
+            if (root is VisualElement view)
+                view.FocusChangeRequested += (s, e) =>
+                {
+                    if (e.Focus && focused != null && focused != view)
+                        ((IElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                    ((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+                    focused = e.Focus ? view : null;
+                    e.Result = true;
+                };
+            foreach (Element child in ((IElementController)root).LogicalChildren.ToList())
+                Track(child);
+        }
+
         void Show(Page page)
         {
+            Track(page);
             var bounds = new Rectangle(0, 0, Width, Height);
             page.Layout(bounds);
             if (page is NavigationPage navigation)
@@ -108,15 +132,17 @@ namespace FormsHost
         }
 
         /// <summary>Runs the action on the main thread, then the queue until the app is idle.</summary>
-        public bool Run(Action action)
+        public void Run(Action action)
         {
             action();
-            return RunUntilIdle();
+            RunUntilIdle();
         }
 
-        public bool RunUntilIdle()
+        /// <summary>Throws when the app is still busy after IdleTimeout.</summary>
+        public void RunUntilIdle()
         {
-            return Queue.RunUntil(() => Queue.IsIdle, IdleTimeout);
+            if (!Queue.RunUntil(() => Queue.IsIdle, IdleTimeout))
+                throw new TimeoutException("The app is still busy after " + IdleTimeout.TotalSeconds + " s.");
         }
 
         public bool RunUntil(Func<bool> condition, TimeSpan timeout)
@@ -251,6 +277,8 @@ namespace FormsHost
                 details.Append(" source ").Append(address);
             if (element is VideoPlayer player)
                 details.Append(player.IsPlaying ? " playing " : " paused ").Append(player.CurrentTime.ToString(@"hh\:mm\:ss"));
+            if (element is VisualElement focusable && focusable.IsFocused)
+                details.Append(" focused");
             if (element is ActivityIndicator indicator && indicator.IsRunning)
                 details.Append(" busy");
             if (element is Frame frame && frame.BorderColor != Color.Default && frame.BorderColor.A > 0)

@@ -35,7 +35,10 @@ namespace Dalrero.Tests
         /// <summary>Presses the keys in turn; the result of the last one.</summary>
         public bool Keys(params Keycode[] keys)
         {
-            return keys.Select(Host.PressKey).LastOrDefault();
+            bool handled = false;
+            foreach (Keycode key in keys)
+                handled = Host.PressKey(key);
+            return handled;
         }
 
         public void Tap(string name, int occurrence = 1) => Host.Tap(name, occurrence);
