@@ -168,26 +168,30 @@ namespace FormsHost
             return handled;
         }
 
-        /// <summary>Taps the element named so (x:Name or shown text), the n-th one where several are.</summary>
+        /// <summary>
+        /// Taps the element named so (x:Name or shown text) that answers a tap, the n-th one where
+        /// several do. A tap on a view without a tap of its own reaches the view around it.
+        /// </summary>
         public void Tap(string name, int occurrence = 1)
         {
-            Element element = Find(name, occurrence);
-            for (Element target = element; ; target = target.Parent)
+            Action tap = Matches(name).Select(TapOf).Where(t => t != null).Skip(occurrence - 1).FirstOrDefault();
+            if (tap == null)
+                throw new ArgumentException("Nothing named " + name + " on the screen answers a tap.");
+            Run(tap);
+        }
+
+        static Action TapOf(Element element)
+        {
+            for (Element target = element; target != null; target = target.Parent)
             {
-                if (target == null)
-                    throw new ArgumentException(name + " does not answer a tap.");
                 if (target is Button button)
-                {
-                    Run(() => button.SendClicked());
-                    return;
-                }
-                var taps = target is View view ? view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() : new List<TapGestureRecognizer>();
+                    return () => button.SendClicked();
+                var view = target as View;
+                var taps = view == null ? new List<TapGestureRecognizer>() : view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                 if (taps.Count > 0)
-                {
-                    Run(() => taps.ForEach(tap => tap.SendTapped((View)target)));
-                    return;
-                }
+                    return () => taps.ForEach(tap => tap.SendTapped(view));
             }
+            return null;
         }
 
         public void Type(string name, string text)
@@ -214,10 +218,15 @@ namespace FormsHost
 
         Element Find(string name, int occurrence)
         {
-            var matches = Screens().SelectMany(Descendants).Where(e => e.StyleId == name || ShownText(e) == name).ToList();
-            if (matches.Count < occurrence)
+            Element match = Matches(name).Skip(occurrence - 1).FirstOrDefault();
+            if (match == null)
                 throw new ArgumentException("Nothing named " + name + " is on the screen.");
-            return matches[occurrence - 1];
+            return match;
+        }
+
+        IEnumerable<Element> Matches(string name)
+        {
+            return Screens().SelectMany(Descendants).Where(e => e.StyleId == name || ShownText(e) == name).ToList();
         }
 
         /// <summary>The open popups, topmost first, then the page under them.</summary>

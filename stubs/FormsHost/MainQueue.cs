@@ -97,15 +97,14 @@ namespace FormsHost
             {
                 Action next = Take();
                 if (next != null)
-                {
                     next();
-                    continue;
-                }
-                if (done())
+                else if (done())
                     return true;
                 TimeSpan wait = deadline - DateTime.UtcNow;
                 if (wait <= TimeSpan.Zero)
                     return false;
+                if (next != null)
+                    continue;
                 lock (gate)
                 {
                     if (timers.Count > 0)

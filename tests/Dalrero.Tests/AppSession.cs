@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.Views;
 using FormsHost;
 using Xamarin.Forms;
@@ -57,10 +58,39 @@ namespace Dalrero.Tests
         {
             string sEmail = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
             var sync = new SyncModel();
-            SuccessResponse res = sync.RegisterUser("Ann", "Lee", sEmail, "555", sEmail, new Encrypter().Encrypt(sPassword, sEmail.ToLower()), 1, 0, "", "").Result;
+            SuccessResponse res = Call(() => sync.RegisterUser("Ann", "Lee", sEmail, "555", sEmail, new Encrypter().Encrypt(sPassword, sEmail.ToLower()), 1, 0, "", ""));
             if (iCredits > 0)
-                sync.AddCred(res.iID, iCredits).Wait();
+                Call(() => sync.AddCred(res.iID, iCredits));
             return sEmail;
+        }
+
+        /// <summary>A test's own call to the service, off the app's main thread.</summary>
+        public static T Call<T>(Func<Task<T>> call)
+        {
+            return Task.Run(call).GetAwaiter().GetResult();
+        }
+
+        /// <summary>Searches from the home page and opens the first result in the player.</summary>
+        public PlayerScreen OpenFromSearch(string sText)
+        {
+            Type("SearchBarEntry", sText);
+            Tap("SearchGlass");
+            Tap("ThumbnailImage");
+            return (PlayerScreen)Top;
+        }
+
+        /// <summary>Opens a channel from the slide menu's first page.</summary>
+        public VideoListPage OpenChannel(string sName)
+        {
+            Tap("MenuButton");
+            Tap(sName);
+            return (VideoListPage)Top;
+        }
+
+        /// <summary>The count of elements on the screen with that name.</summary>
+        public int Count(string name)
+        {
+            return Screen.Split('\n').Count(line => line.Contains(" " + name + " ") || line.EndsWith(" " + name));
         }
 
         /// <summary>Logs in through the login popup with taps.</summary>
