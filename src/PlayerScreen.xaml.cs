@@ -150,6 +150,7 @@ namespace Dalrero
         public PlayerScreen(AppController vappCntrl, Video vVid)
         {
             thisVideo = vVid;
+            isPlaying = true;
             Items = new ObservableCollection<string>();
             IsShowingDownloadsPercentage = false;
             iLoadCounter = 0;
