@@ -19,9 +19,10 @@ Console.WriteLine(host.Screen());
 string line;
 while ((line = Console.ReadLine()) != null)
 {
-    string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+    string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
     if (words.Length == 0)
         continue;
+    string rest = words.Length > 1 ? words[1].Trim() : "";
     try
     {
         if (Enum.TryParse(words[0], out Keycode key) && Enum.IsDefined(key))
@@ -32,12 +33,22 @@ while ((line = Console.ReadLine()) != null)
                 return;
             }
         }
-        else if (words[0] == "tap" && words.Length > 1)
-            host.Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
-        else if (words[0] == "type" && words.Length > 2)
-            host.Type(words[1], words[2]);
-        else if (words[0] == "pull" && words.Length > 1)
-            host.Pull(words[1]);
+        else if (words[0] == "tap" && rest.Length > 0)
+        {
+            // "tap Kids Club 2": a last word that is a number picks the n-th match.
+            int space = rest.LastIndexOf(' ');
+            if (space > 0 && int.TryParse(rest.Substring(space + 1), out int occurrence))
+                host.Tap(rest.Substring(0, space), occurrence);
+            else
+                host.Tap(rest);
+        }
+        else if (words[0] == "type" && rest.Length > 0)
+        {
+            string[] field = rest.Split(' ', 2);
+            host.Type(field[0], field.Length > 1 ? field[1] : "");
+        }
+        else if (words[0] == "pull" && rest.Length > 0)
+            host.Pull(rest);
         else
             Console.WriteLine("A line is a key (" + string.Join(", ", Enum.GetNames<Keycode>()) + "), tap NAME [N], type NAME TEXT or pull NAME.");
     }

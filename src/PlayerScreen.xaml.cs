@@ -959,7 +959,9 @@ namespace Dalrero
                                {
                                    DownloadNow.IsVisible = false;
                                    DownloadStatus.Text = "Finished Downloading - Watching Locally.";
-                                   MainPlayer.Source = DownloaderThis.LocalFilePath(vVid.sDownloadLink);
+                                   thisVideo.sHDLink = DownloaderThis.LocalFilePath(vVid.sDownloadLink);
+                                   thisVideo.sDemandLink = thisVideo.sHDLink;
+                                   MainPlayer.Source = thisVideo.sDemandLink;
                                     // PositionPage rebuilds Tabbers from scratch, which brings
                                     // back the entries removed while downloading. DownloadNow is
                                     // then removed again because the file is local.
@@ -1195,7 +1197,9 @@ namespace Dalrero
                                             {
                                                 DownloadNow.IsVisible = false;
                                                 DownloadStatus.Text = "Finished Downloading - Watching Locally.";
-                                                MainPlayer.Source = DownloaderThis.LocalFilePath(vVid.sDownloadLink);
+                                                thisVideo.sHDLink = DownloaderThis.LocalFilePath(vVid.sDownloadLink);
+                                                thisVideo.sDemandLink = thisVideo.sHDLink;
+                                                MainPlayer.Source = thisVideo.sDemandLink;
                                                 IsShowingDownloadsPercentage = false;
                                                 this.isMustStartDownload = false;
                                                 this.PositionPage();

@@ -27,12 +27,17 @@ namespace Dalrero
         {
         }
 
+        /// <summary>
+        /// A new stop starts unfocused, and its border shows that, even where a stop that was
+        /// dropped from the list had left it highlighted.
+        /// </summary>
         public Tabber(string vsName, int viTabIndex, View vBorderView)
         {
             sName = vsName;
             TabIndex = viTabIndex;
             BorderView = vBorderView;
             isFocussed = false;
+            ShowFocus();
         }
 
         public void Focus()

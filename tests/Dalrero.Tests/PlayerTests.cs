@@ -75,7 +75,7 @@ namespace Dalrero.Tests
             var s = LoggedIn();
             s.OpenFromSearch("soup");
 
-            s.Tap("DownloadNow");
+            s.Keys(Keycode.DpadDown, Keycode.DpadCenter, Keycode.DpadDown);
             Assert.True(s.Host.RunUntil(() => s.Screen.Contains("% complete.\""), TimeSpan.FromSeconds(10)));
             Assert.DoesNotContain("HDButton", s.Screen);
             Assert.True(s.Host.RunUntil(() => s.Screen.Contains("\"Finished Downloading - Watching Locally.\""), TimeSpan.FromSeconds(20)));
@@ -86,7 +86,12 @@ namespace Dalrero.Tests
             Assert.Equal(sLocal, Player(s).Source);
             Assert.True(Player(s).IsPlaying);
             Assert.DoesNotContain("DownloadNow", s.Screen);
+            Assert.Single(s.Screen.Split('\n'), line => line.Contains("<focus>"));
 
+            s.Tap("FullscreenMode");
+            Assert.Equal(sLocal, Player(s).Source);
+
+            s.Host.Run(() => s.Top.Navigation.PopAsync());
             s.Tap("MenuButton");
             s.OpenFromSearch("soup");
             Assert.Equal(sLocal, Player(s).Source);
