@@ -105,20 +105,26 @@ namespace FormsHost
         /// <summary>Focus requests of every view under root are granted, one view focused at a time.</summary>
         void Track(Element root)
         {
-            if (!tracked.Add(root))
+            if (tracked.Contains(root))
                 return;
-            root.DescendantAdded += (s, e) => Track(e.Element);
-            if (root is VisualElement view)
-                view.FocusChangeRequested += (s, e) =>
-                {
-                    if (e.Focus && focused != null && focused != view)
-                        ((IElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
-                    ((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
-                    focused = e.Focus ? view : null;
-                    e.Result = true;
-                };
-            foreach (Element child in ((IElementController)root).LogicalChildren.ToList())
-                Track(child);
+            root.DescendantAdded += (s, e) => GrantFocus(e.Element);
+            GrantFocus(root);
+            foreach (Element element in ((IElementController)root).Descendants())
+                GrantFocus(element);
+        }
+
+        void GrantFocus(Element element)
+        {
+            if (!tracked.Add(element) || !(element is VisualElement view))
+                return;
+            view.FocusChangeRequested += (s, e) =>
+            {
+                if (e.Focus && focused != null && focused != view)
+                    ((IElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                ((IElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+                focused = e.Focus ? view : null;
+                e.Result = true;
+            };
         }
 
         void Show(Page page)

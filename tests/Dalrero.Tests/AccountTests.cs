@@ -59,8 +59,7 @@ namespace Dalrero.Tests
         [Fact]
         public void LogoutSaysGoodbyeAndAsksForALoginAgain()
         {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register());
+            var s = AppSession.LoggedIn();
 
             s.Keys(Keycode.DpadDown, Keycode.DpadDown, Keycode.DpadDown, Keycode.DpadCenter);
 

@@ -53,6 +53,14 @@ namespace Dalrero.Tests
             return new AppSession(Storage);
         }
 
+        /// <summary>A new app with a new user logged in through the popup.</summary>
+        public static AppSession LoggedIn(int iCredits = 0)
+        {
+            var s = new AppSession();
+            s.LogIn(Register(iCredits: iCredits));
+            return s;
+        }
+
         /// <summary>A new user on the service, registered with the hash SignupForm uses.</summary>
         public static string Register(string sPassword = "secret1", int iCredits = 0)
         {

@@ -50,8 +50,7 @@ namespace Dalrero.Tests
         [Fact]
         public void SubscribeWithCreditsUnlocksTheChannelAndUnsubscribeEndsIt()
         {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register(iCredits: 40));
+            var s = AppSession.LoggedIn(40);
             int iUser = s.Controller.CurrentUser.iUserID;
             var sync = new SyncModel();
 
@@ -76,8 +75,7 @@ namespace Dalrero.Tests
         [Fact]
         public void SubscribeWithTooFewCreditsOpensAnUnpaidOrder()
         {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register(iCredits: 5));
+            var s = AppSession.LoggedIn(5);
             int iUser = s.Controller.CurrentUser.iUserID;
 
             s.OpenChannel("News 24");

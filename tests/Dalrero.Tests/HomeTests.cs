@@ -8,13 +8,6 @@ namespace Dalrero.Tests
     [Collection("app")]
     public class HomeTests
     {
-        static AppSession LoggedIn()
-        {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register());
-            return s;
-        }
-
         static int Focused(AppSession s)
         {
             return ((DalreroPage)s.Top).Tabbers.Single(t => t.isFocussed).TabIndex;
@@ -37,7 +30,7 @@ namespace Dalrero.Tests
         [Fact]
         public void SearchOpensResultsInThePlayerAndAnEmptySearchBringsBackTheFeatured()
         {
-            var s = LoggedIn();
+            var s = AppSession.LoggedIn();
 
             s.Type("SearchBarEntry", "SOUP");
             s.Tap("SearchGlass");
@@ -56,7 +49,7 @@ namespace Dalrero.Tests
         [Fact]
         public void RemoteMovesThroughHeaderAndTilesWithinBoundsAndSelectOpensTheChannel()
         {
-            var s = LoggedIn();
+            var s = AppSession.LoggedIn();
             Assert.Equal(1, Focused(s));
 
             s.Keys(Keycode.DpadUp);

@@ -9,7 +9,6 @@ namespace Dalrero.Tests
     {
         static MenuView OpenMenu(AppSession s)
         {
-            s.LogIn(AppSession.Register());
             s.Keys(Keycode.DpadCenter);
             return (MenuView)((DalreroPage)s.Top).SlideMenu;
         }
@@ -17,7 +16,7 @@ namespace Dalrero.Tests
         [Fact]
         public void MenuShowsTenChannelsAPageAndPagesOn()
         {
-            var s = new AppSession();
+            var s = AppSession.LoggedIn();
             var menu = OpenMenu(s);
 
             Assert.True(menu.IsShown);
@@ -47,7 +46,7 @@ namespace Dalrero.Tests
         [Fact]
         public void UpStopsAtTheFirstStopAndLeftClosesTheMenu()
         {
-            var s = new AppSession();
+            var s = AppSession.LoggedIn();
             var menu = OpenMenu(s);
 
             s.Keys(Keycode.DpadUp);

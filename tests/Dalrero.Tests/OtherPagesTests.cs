@@ -10,8 +10,7 @@ namespace Dalrero.Tests
         [Fact]
         public void ChannelsAndProfilePagesOpenTheirMenuLoginAndPasswordPopups()
         {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register());
+            var s = AppSession.LoggedIn();
 
             foreach (MenuContainerPage page in new MenuContainerPage[] { new ChannelsPage(s.Controller), new ProfilePage(s.Controller) })
             {

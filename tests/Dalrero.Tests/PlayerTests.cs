@@ -9,13 +9,6 @@ namespace Dalrero.Tests
     [Collection("app")]
     public class PlayerTests
     {
-        static AppSession LoggedIn()
-        {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register());
-            return s;
-        }
-
         static VideoPlayer Player(AppSession s)
         {
             return s.Find<VideoPlayer>("MainPlayer");
@@ -24,7 +17,7 @@ namespace Dalrero.Tests
         [Fact]
         public void PlayerPlaysTheLiveLinkOrTheTeaserAndResolvesYouTubeTeasers()
         {
-            var s = LoggedIn();
+            var s = AppSession.LoggedIn();
 
             s.OpenFromSearch("headlines");
             Assert.Equal("http://media.example/live/v01.m3u8", Player(s).Source);
@@ -43,7 +36,7 @@ namespace Dalrero.Tests
         [Fact]
         public void HdTogglesTheOnDemandLink()
         {
-            var s = LoggedIn();
+            var s = AppSession.LoggedIn();
             s.OpenFromSearch("soup");
             Assert.Equal("http://media.example/vod/v14_sd.mp4", Player(s).Source);
             Assert.Contains("HDButton image sdon.png", s.Screen);
@@ -57,7 +50,7 @@ namespace Dalrero.Tests
         [Fact]
         public void FullScreenGoesOnFromTheCurrentTime()
         {
-            var s = LoggedIn();
+            var s = AppSession.LoggedIn();
             s.OpenFromSearch("soup");
             s.Host.RunUntil(() => Player(s).CurrentTime > TimeSpan.FromSeconds(1.2), TimeSpan.FromSeconds(5));
 
@@ -72,7 +65,7 @@ namespace Dalrero.Tests
         [Fact]
         public void DownloadShowsProgressThenPlaysTheLocalFile()
         {
-            var s = LoggedIn();
+            var s = AppSession.LoggedIn();
             s.OpenFromSearch("soup");
 
             s.Keys(Keycode.DpadDown, Keycode.DpadCenter, Keycode.DpadDown);
@@ -101,7 +94,7 @@ namespace Dalrero.Tests
         [Fact]
         public void RemoteStepsThroughTheControlsAndSelectPausesThePlayer()
         {
-            var s = LoggedIn();
+            var s = AppSession.LoggedIn();
             s.OpenFromSearch("soup");
 
             s.Keys(Keycode.DpadDown);

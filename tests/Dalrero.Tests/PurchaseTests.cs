@@ -11,8 +11,7 @@ namespace Dalrero.Tests
         [Fact]
         public void BuyingAVideoSpendsCreditsAndPlaysIt()
         {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register(iCredits: 20));
+            var s = AppSession.LoggedIn(20);
             s.OpenFromSearch("concert");
 
             s.Tap("BuyNow");
@@ -27,8 +26,7 @@ namespace Dalrero.Tests
         [Fact]
         public void TheServiceRefusesABuyWhenTheCreditsRanOut()
         {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register(iCredits: 20));
+            var s = AppSession.LoggedIn(20);
             s.OpenFromSearch("concert");
             var sync = new SyncModel();
             AppSession.Call(() => sync.BuyVideo(s.Controller.CurrentUser.iUserID, 7));
@@ -43,8 +41,7 @@ namespace Dalrero.Tests
         [Fact]
         public void TooFewCreditsOfferCreditsWhoseOrderStaysUnpaid()
         {
-            var s = new AppSession();
-            s.LogIn(AppSession.Register(iCredits: 5));
+            var s = AppSession.LoggedIn(5);
             s.OpenFromSearch("penguins");
 
             s.Tap("BuyNow");
