@@ -43,6 +43,20 @@ namespace Dalrero
             ShowMessage(lblMessage, String.Format("Order {0} is open in your browser. It counts once it is paid.", order.sOrderNumber), false, false);
         }
 
+        /// <summary>
+        /// Closes the popup when the service did what was asked; otherwise shows its refusal, or
+        /// sFallback when it gave no message.
+        /// </summary>
+        protected void CloseOrShowRefusal(Label lblMessage, SuccessResponse sResult, string sFallback)
+        {
+            if (sResult.IsSuccess)
+            {
+                Close();
+                return;
+            }
+            ShowMessage(lblMessage, sResult.sErrorMessage.Length > 0 ? sResult.sErrorMessage : sFallback, true, false);
+        }
+
         protected void Close()
         {
             Navigation.RemovePopupPageAsync(this);

@@ -23,12 +23,7 @@ namespace Dalrero
         {
             ConfirmButton.IsEnabled = false;
             SuccessResponse sResult = await appController.sSync.BuyVideo(appController.CurrentUser.iUserID, thisVideo.iID);
-            if (sResult.IsSuccess)
-            {
-                Close();
-                return;
-            }
-            ShowMessage(MessageLabel, sResult.sErrorMessage.Length > 0 ? sResult.sErrorMessage : "The video could not be bought.", true, false);
+            CloseOrShowRefusal(MessageLabel, sResult, "The video could not be bought.");
             ConfirmButton.IsEnabled = true;
         }
 

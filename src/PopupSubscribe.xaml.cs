@@ -40,12 +40,7 @@ namespace Dalrero
                 return;
             }
 
-            if (sResult.IsSuccess)
-            {
-                Close();
-                return;
-            }
-            ShowMessage(MessageLabel, sResult.sErrorMessage.Length > 0 ? sResult.sErrorMessage : "The subscription could not be changed.", true, false);
+            CloseOrShowRefusal(MessageLabel, sResult, "The subscription could not be changed.");
             ConfirmButton.IsEnabled = true;
         }
 
