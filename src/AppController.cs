@@ -40,11 +40,14 @@ namespace Dalrero
             List<string> thincemillenium = new List<string>() { };
             // Walks the array from last to first, so the list holds the directories in reverse
             // order and index 0 becomes the last volume returned, usually removable storage when
-            // present. If the call returns no directories, the list is empty and the lookup below
-            // throws.
+            // present. Volumes that are not available are skipped. If the call returns no
+            // directories, the list is empty and the lookup below throws.
             for(int x = fileArr.Count(); x >= 1; x--)
             {
-                thincemillenium.Add(fileArr[x-1].ToString());
+                if (fileArr[x-1] != null)
+                {
+                    thincemillenium.Add(fileArr[x-1].ToString());
+                }
             }
             sStorageDir = thincemillenium[0];
 

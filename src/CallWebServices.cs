@@ -94,14 +94,16 @@ namespace Dalrero
                 request.ContentLength = postStream.Length;
                 request.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.BypassCache);
 
-                Stream newStream = request.GetRequestStream();
-                postStream.Position = 0;
-                byte[] bytes = new byte[1024];
-                int numBytes;
-                while ((numBytes = postStream.Read(bytes, 0, bytes.Length)) != 0)
-                    newStream.Write(bytes, 0, numBytes);
-                postStream.Close();
-                newStream.Close();
+                using (Stream newStream = request.GetRequestStream())
+                {
+                    postStream.Position = 0;
+                    byte[] bytes = new byte[1024];
+                    int numBytes;
+                    while ((numBytes = postStream.Read(bytes, 0, bytes.Length)) != 0)
+                        newStream.Write(bytes, 0, numBytes);
+                    postStream.Close();
+                    newStream.Close();
+                }
 
                 //Get the response
                 using (WebResponse response = await request.GetResponseAsync())

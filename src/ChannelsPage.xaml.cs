@@ -36,7 +36,13 @@ namespace Dalrero
 
             this.SlideMenu = new MenuView(appController);
             // Height and Width are typically -1 before the first layout pass, so sizes requested
-            // here are not yet meaningful. OnAppearing calls PositionPage again.
+            // here are not yet meaningful. OnSizeAllocated calls PositionPage again.
+            PositionPage();
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
             PositionPage();
         }
 
@@ -142,8 +148,7 @@ namespace Dalrero
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        // The same popup instance is reused each time sign-up is opened.
-                        Navigation.PushPopupAsync(_loginPopup);
+                        Navigation.PushAsync(new SignupForm(appController));
                     });
                 });
             }

@@ -412,10 +412,12 @@ namespace Dalrero
                 if (isClicked==false)
                 {
                     isClicked = true;
-                    // Same close handling as in CheckLoggedIn. Handlers pile up on the shared
-                    // popup, and the isClicked check limits the reset and reload to one run.
-                    _loginPopup.Disappearing += (object sender, System.EventArgs ee) =>
+                    // Same close handling as in CheckLoggedIn: the handler runs on the next close
+                    // only, and the isClicked check limits the reset and reload to one run.
+                    EventHandler onClosed = null;
+                    onClosed = (object sender, System.EventArgs ee) =>
                     {
+                        _loginPopup.Disappearing -= onClosed;
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             Device.BeginInvokeOnMainThread(() =>
@@ -430,6 +432,7 @@ namespace Dalrero
                             });
                         });
                     };
+                    _loginPopup.Disappearing += onClosed;
 
                     isShowingLogin = true;
 
@@ -1069,8 +1072,10 @@ namespace Dalrero
                 {
                     isClicked = true;
 
-                    _loginPopup.Disappearing += (object sender, System.EventArgs e) =>
+                    EventHandler onClosed = null;
+                    onClosed = (object sender, System.EventArgs e) =>
                     {
+                        _loginPopup.Disappearing -= onClosed;
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             if (isClicked == true)
@@ -1082,6 +1087,7 @@ namespace Dalrero
                             }
                         });
                     };
+                    _loginPopup.Disappearing += onClosed;
                     isShowingLogin = true;
 
                     Device.BeginInvokeOnMainThread(() =>
@@ -1103,6 +1109,7 @@ namespace Dalrero
                 if (appController.CurrentUser.iUserID==0)
                 {
                     Logout();
+                    return;
                 }
                 
                 LoginButton.IsVisible = false;
@@ -1125,11 +1132,13 @@ namespace Dalrero
                 // back each time it closes while the user is still logged out.
                 isClicked = true;
 
-                // A new Disappearing handler is added each time the popup opens, so several can
-                // run on one close. The isClicked check lets only the first one reset state and
+                // Each handler runs on the next close only and then removes itself. Where the popup
+                // was opened twice, the isClicked check lets only the first one reset state and
                 // reload.
-                _loginPopup.Disappearing += (object sender, System.EventArgs e) =>
+                EventHandler onClosed = null;
+                onClosed = (object sender, System.EventArgs e) =>
                 {
+                    _loginPopup.Disappearing -= onClosed;
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         if (isClicked == true)
@@ -1141,6 +1150,7 @@ namespace Dalrero
                         }
                     });
                 };
+                _loginPopup.Disappearing += onClosed;
                 isShowingLogin = true;
 
                 Device.BeginInvokeOnMainThread(() =>
@@ -1219,8 +1229,7 @@ namespace Dalrero
                     // A new popup is built each time. When it closes, login state and the grid are
                     // refreshed.
                     PopupBuyCred popBuy = new PopupBuyCred("",false,false,appController);
-                    // This handler belongs only to this popup instance, so handlers do not pile up
-                    // the way they do on the shared login popup.
+                    // This handler belongs only to this popup instance, so handlers do not pile up.
                     popBuy.Disappearing += (object sender, System.EventArgs e) =>
                     {
                         CheckLoggedIn();

@@ -12,8 +12,8 @@ namespace Dalrero
 
         public string sValue
         {
-            get;
-            set;
+            get { return (string)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
         }
     }
 }

@@ -5,8 +5,7 @@ namespace Dalrero
     public class LabelWithValue : Label
     {
         /// <summary>
-        /// The bindable property is registered as "sValue", but sValue below is a plain
-        /// auto-property that does not use it.
+        /// Registered as "sValue"; the sValue property below reads and writes it.
         /// </summary>
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(
             propertyName: "sValue",
@@ -16,8 +15,8 @@ namespace Dalrero
 
         public string sValue
         {
-            get;
-            set;
+            get { return (string)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
         }
     }
 }

@@ -38,6 +38,17 @@ namespace Dalrero
         /// </summary>
         public bool KeyPressed(String sKey)
         {
+            // While a page of channels loads, or when the service gave none, there is no entry to
+            // move between: Left and Right still close the menu, the other keys do nothing.
+            if (Tabbers == null || Tabbers.Count == 0)
+            {
+                if (sKey == "DpadLeft" || sKey == "DpadRight")
+                {
+                    HideWithoutAnimations();
+                }
+                return true;
+            }
+
             // Moves focus to the next entry. If nothing is focused, the loop leaves index 0 and
             // TabIndex 0, and focus moves from the first entry to the second.
             if (sKey == "DpadDown")
@@ -171,8 +182,9 @@ namespace Dalrero
             appController.iChannelPage = iPage;
             appController.ChannelList = await appController.sSync.GetListOfChannels(appController.CurrentUser.iUserID, iPage);
             // Gets the page count from the total on the first channel, at ten per page. For
-            // example, 25 channels gives (24 / 10) + 1 = 3 pages, and 20 gives 2.
-            appController.iChannelMaxPage = ((appController.ChannelList[0].iMaxChannels - 1) / 10) + 1;
+            // example, 25 channels gives (24 / 10) + 1 = 3 pages, and 20 gives 2. No channels
+            // (none, or the service could not be reached) leaves one page.
+            appController.iChannelMaxPage = appController.ChannelList.Count == 0 ? 1 : ((appController.ChannelList[0].iMaxChannels - 1) / 10) + 1;
             LoadChannelsInd.IsVisible = false;
             LoadChannelsInd.IsRunning = false;
             SetGrid();
@@ -334,15 +346,16 @@ namespace Dalrero
 
             // TabIndex 1000 and 1001 sit above every channel row's range, so these entries always
             // come last.
-            Tabber tbBottomBack = new Tabber("Back", 1000, mnBottomNext.btnBack);
+            // Their focus styling goes to mnTopNext, the bar under the channel rows.
+            Tabber tbBottomBack = new Tabber("Back", 1000, mnTopNext.btnBack);
             tbBottomBack.RunCommand = new Command(obj => { GetChannelList(appController.iChannelPage - 1); });
             tbBottomBack.vOtherView = mnTopNext.lblBack;
-            tbBottomBack.TabNextButton = mnBottomNext;
+            tbBottomBack.TabNextButton = mnTopNext;
 
-            Tabber tbBottomNext = new Tabber("Next", 1001, mnBottomNext.btnNext);
+            Tabber tbBottomNext = new Tabber("Next", 1001, mnTopNext.btnNext);
             tbBottomNext.RunCommand = new Command(obj => { GetChannelList(appController.iChannelPage + 1); });
             tbBottomNext.vOtherView = mnTopNext.lblNext;
-            tbBottomNext.TabNextButton = mnBottomNext;
+            tbBottomNext.TabNextButton = mnTopNext;
             if (hasBack)
             {
                 Tabbers.Add(tbBottomBack);
@@ -352,7 +365,11 @@ namespace Dalrero
                 Tabbers.Add(tbBottomNext);
             }
             // Starts focus on the first entry. That is Back on a later page, Next on page 1 when
-            // more pages exist, or else the first channel.
+            // more pages exist, or else the first channel. A menu without entries has no focus.
+            if (Tabbers.Count == 0)
+            {
+                return;
+            }
             Tabbers[0].Focus();
 
             // Back and next entries style the button in their bar, while channel entries style

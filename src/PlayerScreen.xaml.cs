@@ -26,6 +26,10 @@ namespace Dalrero
         private int _countSeconds;
         private System.Timers.Timer _timer;
         /// <summary>
+        /// The download poll on _timer; a new poll replaces the one before it.
+        /// </summary>
+        private ElapsedEventHandler _downloadPoll;
+        /// <summary>
         /// True only while a download poll is attached and running.
         /// </summary>
         private bool IsShowingDownloadsPercentage;
@@ -198,10 +202,13 @@ namespace Dalrero
                 if (!isClicked)
                 {
                     isClicked = true;
-                    _loginPopup.Disappearing += (ss, ee) => {
+                    EventHandler onClosed = null;
+                    onClosed = (ss, ee) => {
+                        _loginPopup.Disappearing -= onClosed;
                         isClicked = false;
                         CheckLoggedIn();
                     };
+                    _loginPopup.Disappearing += onClosed;
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         Navigation.PushPopupAsync(_loginPopup);
@@ -478,11 +485,13 @@ namespace Dalrero
         {
             base.OnDisappearing();
             // The timer only runs while a download percentage is shown, so it is stopped only in
-            // that case.
+            // that case. The flag is cleared too, so CheckThisVideo starts the poll again when the
+            // page appears.
             if (IsShowingDownloadsPercentage == true)
             {
                 _timer.Stop();
                 _timer.Enabled = false;
+                IsShowingDownloadsPercentage = false;
             }
             
             // OnAppearing makes the player visible again.
@@ -701,6 +710,12 @@ namespace Dalrero
                 }
 
                 this.CheckThisVideo();
+
+                // Offline, CheckThisVideo loads nothing, so no StopLoading clears the guard.
+                if (!appController.isConnected)
+                {
+                    isClicked = false;
+                }
             }
         }
         /// <summary>
@@ -910,7 +925,8 @@ namespace Dalrero
                     // System.Timers.Timer raises Elapsed on a thread-pool thread, so every UI
                     // change is marshalled with BeginInvokeOnMainThread. The poll runs every 500
                     // ms.
-                    _timer.Elapsed += (s, e) =>
+                    _timer.Elapsed -= _downloadPoll;
+                    _downloadPoll = (s, e) =>
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             if (DownloaderThis.IsDownloading(vVid.sDownloadLink))
@@ -1028,6 +1044,7 @@ namespace Dalrero
 
                            }
                        });
+                    _timer.Elapsed += _downloadPoll;
 
 
                     // Set before the timer starts so that OnDisappearing knows there is a poll to
@@ -1103,6 +1120,8 @@ namespace Dalrero
 
                         };
                         tapBuyNow.NumberOfTapsRequired = 1;
+                        // The tap of an earlier reload is replaced, so one tap opens one popup.
+                        BuyNow.GestureRecognizers.Clear();
                         BuyNow.GestureRecognizers.Add(tapBuyNow);
                     }
                     else
@@ -1152,7 +1171,8 @@ namespace Dalrero
                                 // loads, for example after leaving and reopening the page. It
                                 // polls every 1000 ms.
                                 _timer.Interval = 1000;
-                                _timer.Elapsed += (s, e) =>
+                                _timer.Elapsed -= _downloadPoll;
+                                _downloadPoll = (s, e) =>
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
                                         if (DownloaderThis.IsDownloading(vVid.sDownloadLink))
@@ -1260,6 +1280,7 @@ namespace Dalrero
                                             }
                                         }
                                     });
+                                _timer.Elapsed += _downloadPoll;
 
                                 IsShowingDownloadsPercentage = true;
                                 // Setting Enabled to true starts a System.Timers.Timer just as
@@ -1297,6 +1318,8 @@ namespace Dalrero
                                 this.CheckThisVideo();
                             };
                             tapDownload.NumberOfTapsRequired = 1;
+                            // The tap of an earlier reload is replaced, so one tap starts one reload.
+                            DownloadNow.GestureRecognizers.Clear();
                             DownloadNow.GestureRecognizers.Add(tapDownload);                          
                         }
 
@@ -1425,7 +1448,9 @@ namespace Dalrero
             {
                 return new Command(() =>
                 {
-                    _loginPopup.Disappearing += (s, e) => { CheckLoggedIn(); };
+                    EventHandler onClosed = null;
+                    onClosed = (s, e) => { _loginPopup.Disappearing -= onClosed; CheckLoggedIn(); };
+                    _loginPopup.Disappearing += onClosed;
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         Navigation.PushPopupAsync(_loginPopup);
@@ -1447,6 +1472,7 @@ namespace Dalrero
                 if(appController.CurrentUser.iUserID == 0)
                 {
                     Logout();
+                    return;
                 }
                 
                 LoginButton.IsVisible = false;

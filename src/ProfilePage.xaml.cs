@@ -104,14 +104,20 @@ namespace Dalrero
 
 
 
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
+            PositionPage();
+        }
+
 		/// <summary>
 		/// Positions the page.
 		/// </summary>
 		public void PositionPage()
         {
             // Height and Width are -1 until the first layout pass, so calls made before layout,
-            // such as from the constructor, produce negative size requests. The call in
-            // OnAppearing reapplies the sizes once the page may have real dimensions.
+            // such as from the constructor, produce negative size requests. OnSizeAllocated
+            // reapplies the sizes once the page has its real dimensions.
             double h = this.Height;
             double w = this.Width;
 
@@ -204,10 +210,10 @@ namespace Dalrero
         {
             get => new Command(() =>
 			{
-                // The same popup instance is pushed on every tap. It is created once per page, in
-                // the constructor.
-                Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync
-                (Navigation, _loginPopup);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Navigation.PushAsync(new SignupForm(appController));
+                });
 			});
         }
 

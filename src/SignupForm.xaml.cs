@@ -152,6 +152,17 @@ namespace Dalrero {
 
 		}
 
+		// The sizes follow the page once it has one. Only a new size lays it out again, so an
+		// error shown meanwhile stays.
+		protected override void OnSizeAllocated(double width, double height)
+		{
+			base.OnSizeAllocated(width, height);
+			if (width != dScreenWidth || height != dScreenHeight)
+			{
+				PositionPage();
+			}
+		}
+
 		// Layout screen depending on device
 		public void PositionPage()
 		{

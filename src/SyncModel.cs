@@ -985,9 +985,13 @@ namespace Dalrero
 
             return sSuccess;
         }
+        /// <summary>
+        /// A JSON string gives its text, with the quotes taken off and the escapes read; any other
+        /// value stays as it is.
+        /// </summary>
         public string GetStringFromJString(string sjString)
         {
-            return sjString.Replace("\"", "");
+            return sjString.StartsWith('"') ? System.Text.Json.JsonSerializer.Deserialize<string>(sjString) : sjString;
         }
 
         public decimal GetDecimalFromString(string sDes)

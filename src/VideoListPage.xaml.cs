@@ -183,8 +183,10 @@ namespace Dalrero
                 if (!isClicked)
                 {
                     isClicked = true;
-                    _loginPopup.Disappearing += (sender, args) =>
+                    EventHandler onClosed = null;
+                    onClosed = (sender, args) =>
                     {
+                        _loginPopup.Disappearing -= onClosed;
                         isClicked = false;
 
                         // After the login popup closes, login state is read again and the videos
@@ -193,6 +195,7 @@ namespace Dalrero
                         CheckChannelVideos();
 
                     };
+                    _loginPopup.Disappearing += onClosed;
 
                     Device.BeginInvokeOnMainThread(() => {
                         Navigation.PushPopupAsync(_loginPopup);
@@ -495,9 +498,8 @@ namespace Dalrero
 
             StopLoading();
 
-            // These three are async void and start without waiting for one another, so
-            // CheckChannelVideos may read iChannelID before GetChannel's request has returned.
-            GetChannel();
+            // The channel is fetched first, so CheckChannelVideos reads its ID and details.
+            await GetChannel();
             CheckChannelVideos();
             CheckCurrentCredits();
         }
@@ -516,7 +518,7 @@ namespace Dalrero
         }
 
 
-        private async void GetChannel()
+        private async Task GetChannel()
         {
             if (appController.isConnected)
             {
@@ -542,6 +544,8 @@ namespace Dalrero
                 CurrentVideoList = enumVidList;
 
                 VideosGrid.Children.Clear();
+                // The stops of the videos cleared above go with them.
+                Tabbers.RemoveAll(tb => tb.TabIndex >= 100);
 
                 // Maximum number of videos showing
                 int iNumVideos = 0;
@@ -612,9 +616,10 @@ namespace Dalrero
                         isBack = true;
                     }
 
-                    // Each page holds twenty videos. With iMaxNumVideos 45, integer division gives
-                    // 45 / 20 = 2, so Next shows on pages 1 and 2 and not on page 3.
-                    if (iPage <= (iNumVideos / 20))
+                    // Each page holds twenty videos, so Next shows while videos remain after this
+                    // page. With iMaxNumVideos 45 it shows on pages 1 and 2 and not on page 3; with
+                    // 40 on page 1 only.
+                    if (iPage * 20 < iNumVideos)
                     {
                         isNext = true;
                     }
@@ -884,10 +889,13 @@ namespace Dalrero
             {
                 return new Command(() =>
                 {
-                    _loginPopup.Disappearing += (sender, args) =>
+                    EventHandler onClosed = null;
+                    onClosed = (sender, args) =>
                     {
+                        _loginPopup.Disappearing -= onClosed;
                         CheckLoggedIn();
                     };
+                    _loginPopup.Disappearing += onClosed;
 
                     Device.BeginInvokeOnMainThread(() => {
                         Navigation.PushPopupAsync(_loginPopup);
@@ -908,16 +916,17 @@ namespace Dalrero
                 if (appController.CurrentUser.iUserID == 0)
                 {
                     Logout();
+                    return;
                 }
 
                 LoginButton.IsVisible = false;
                 SignupButton.IsVisible = false;
-                LogoutButton.IsVisible = false;
+                LogoutButton.IsVisible = true;
                 AvailableCredits.IsVisible = false;
             }
             else
             {
-                LoginButton.IsVisible = false;
+                LoginButton.IsVisible = true;
                 SignupButton.IsVisible = false;
                 LogoutButton.IsVisible = false;
                 AvailableCredits.IsVisible = false;

@@ -35,10 +35,18 @@ namespace Android.Content
         /// <summary>The app's private folder (where SharedPreferences live).</summary>
         public Java.IO.File FilesDir => Folder("files");
 
-        /// <summary>One folder of the given type per storage volume; this device has one volume.</summary>
+        /// <summary>Removable volumes that are not mounted, after the primary one.</summary>
+        public int UnmountedVolumes { get; set; }
+
+        /// <summary>
+        /// One folder of the given type per storage volume: the primary one, then null for each
+        /// volume that is not mounted, as Android gives it.
+        /// </summary>
         public Java.IO.File[] GetExternalFilesDirs(string type)
         {
-            return new[] { Folder(Path.Combine("external", type)) };
+            var dirs = new Java.IO.File[1 + UnmountedVolumes];
+            dirs[0] = Folder(Path.Combine("external", type));
+            return dirs;
         }
 
         Java.IO.File Folder(string name)

@@ -28,9 +28,32 @@ namespace Dalrero.Tests
             Assert.Equal(3, Rows(page));
             Assert.Equal(2, s.Count("BackLabel"));
             Assert.DoesNotContain("NextLabel", s.Screen);
+            Assert.Equal(4, page.Tabbers.Count);
+            s.Keys(Keycode.DpadDown);
+            Assert.Contains("Frame NameAcross <focus>", s.Screen);
 
             s.Tap("BackButton");
             Assert.Equal(20, Rows(page));
+        }
+
+        [Fact]
+        public void ChannelPageOffersLoginThenLogout()
+        {
+            string email = AppSession.Register();
+            var s = new AppSession();
+            s.OpenChannel("Kids Club");
+            Assert.Contains("Image LoginButton", s.Screen);
+            Assert.DoesNotContain("LogoutButton", s.Screen);
+
+            // The home page's login popup stays open above; the page's own button is the second.
+            s.Tap("LoginButton", 2);
+            s.LogIn(email);
+            Assert.Contains("LogoutButton", s.Screen);
+            Assert.DoesNotContain("Image LoginButton", s.Screen);
+
+            s.Tap("LogoutButton");
+            Assert.Contains("\"Cheers Ann Lee, have a great day.\"", s.Screen);
+            Assert.Contains("Image LoginButton", s.Screen);
         }
 
         [Fact]

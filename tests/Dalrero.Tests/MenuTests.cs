@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Android.Views;
 using Xunit;
 
@@ -7,6 +9,13 @@ namespace Dalrero.Tests
     [Collection("app")]
     public class MenuTests
     {
+        readonly ServerFixture server;
+
+        public MenuTests(ServerFixture server)
+        {
+            this.server = server;
+        }
+
         static MenuView OpenMenu(AppSession s)
         {
             s.Keys(Keycode.DpadCenter);
@@ -41,6 +50,35 @@ namespace Dalrero.Tests
             var channel = Assert.IsType<VideoListPage>(s.Top);
             Assert.Equal(11, channel.iChannelID);
             Assert.False(menu.IsShown);
+        }
+
+        [Fact]
+        public void KeysWhileChannelsLoadOrWhenTheServiceGivesNone()
+        {
+            var s = AppSession.LoggedIn();
+            var menu = OpenMenu(s);
+
+            menu.GetChannelList(2);
+            s.Keys(Keycode.DpadDown, Keycode.DpadUp);
+            Assert.Equal(2, s.Count("ChannelName"));
+
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            ServerFixture.UseProxy(new WebProxy("http://" + closed.LocalEndpoint));
+            closed.Stop();
+            try
+            {
+                s.Keys(Keycode.DpadCenter);
+                Assert.Equal(0, s.Count("ChannelName"));
+                Assert.Empty(menu.Tabbers);
+
+                s.Keys(Keycode.DpadDown, Keycode.DpadLeft);
+                Assert.False(menu.IsShown);
+            }
+            finally
+            {
+                ServerFixture.UseProxy(server.Proxy);
+            }
         }
 
         [Fact]

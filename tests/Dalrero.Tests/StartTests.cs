@@ -1,3 +1,4 @@
+using System.IO;
 using Dalrero.Helpers;
 using Xunit;
 
@@ -34,6 +35,17 @@ namespace Dalrero.Tests
             Assert.Equal(email, s.Controller.CurrentUser.sEmail);
             Assert.Contains("LogoutButton", s.Screen);
             Assert.DoesNotContain("PopupLoginView", s.Screen);
+        }
+
+        [Fact]
+        public void StartsWithAnUnmountedCardAndStoresDownloadsOnThePrimaryVolume()
+        {
+            string storage = Directory.CreateTempSubdirectory("dalrero-").FullName;
+            Android.App.Application.Context = new Android.Content.Context(storage) { UnmountedVolumes = 1 };
+
+            var controller = new AppController();
+
+            Assert.Equal(Path.Combine(storage, "external", "Download"), controller.sStorageDir);
         }
 
         [Fact]
