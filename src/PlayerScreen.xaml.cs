@@ -647,6 +647,8 @@ namespace Dalrero
                 HDButtonCommand(this);
             };
             tapHD.NumberOfTapsRequired = 1;
+            // The tap of an earlier layout is replaced, so one tap toggles once.
+            HDButton.GestureRecognizers.Clear();
             HDButton.GestureRecognizers.Add(tapHD);
             
         }
