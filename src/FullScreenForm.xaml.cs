@@ -63,6 +63,9 @@ namespace Dalrero
             {
                 base.OnDisappearing();
                 MainPlayer.IsVisible = false;
+                // Coming back continues from here: the next Playing seeks to it again.
+                tStartTime = MainPlayer.CurrentTime;
+                isPlaying = false;
             });
         }
 
@@ -80,7 +83,7 @@ namespace Dalrero
             MainPlayer.WidthRequest = dHeight * 1.0 * 1.78;
 
             // PositionPage runs on each appearance and adds another Playing handler each time.
-            // isPlaying makes sure the seek is done only once.
+            // isPlaying makes sure the seek is done only once per appearance.
             MainPlayer.Source = GetLinkForVideo();
             MainPlayer.Playing += 
             (sender, e) =>
