@@ -10,8 +10,8 @@ namespace Dalrero
     public partial class App : Application
     {
 
-        public static new int ScreenWidth;
-        public static new int ScreenHeight;
+        public static int ScreenWidth;
+        public static int ScreenHeight;
 
         public AppController appController = new AppController();
 
@@ -25,8 +25,8 @@ namespace Dalrero
             appController = new AppController();
             appController.sSync = new SyncModel();
 
-            DalreroPage WP = new DalreroPage(appController);
-            NavigationPage navPage = new NavigationPage(WP); 
+            DalreroPage dalreroPage = new DalreroPage(appController);
+            NavigationPage navPage = new NavigationPage(dalreroPage); 
             navPage.BackgroundColor = Color.FromRgb(51, 51, 51);
             navPage.BarBackgroundColor = Color.FromRgb(51, 51, 51);
             navPage.BarTextColor = Color.FromRgb(255, 255, 255);
@@ -58,8 +58,7 @@ namespace Dalrero
 
 
             // The HD preference is restored whether or not anyone is logged in.
-            bool bIsHD = Dalrero.Helpers.Settings.IsHDOn;
-            appController.isHD = bIsHD;
+            appController.isHD = Dalrero.Helpers.Settings.IsHDOn;
 
 
         }
@@ -84,8 +83,7 @@ namespace Dalrero
                 appController.isLoggedIn = false;
             }
 
-            bool bIsHD = Dalrero.Helpers.Settings.IsHDOn;
-            appController.isHD = bIsHD;
+            appController.isHD = Dalrero.Helpers.Settings.IsHDOn;
 
         }
 

@@ -37,7 +37,7 @@ namespace Dalrero
             // GetExternalFilesDirs returns one Downloads directory per mounted storage volume,
             // primary first; entries can be null for a volume that is not currently available.
             Java.IO.File[] fileArr = Android.App.Application.Context.GetExternalFilesDirs(Android.OS.Environment.DirectoryDownloads);
-            List<string> thincemillenium = new List<string>() { };
+            List<string> storageDirs = new List<string>() { };
             // Walks the array from last to first, so the list holds the directories in reverse
             // order and index 0 becomes the last volume returned, usually removable storage when
             // present. Volumes that are not available are skipped. If the call returns no
@@ -46,16 +46,15 @@ namespace Dalrero
             {
                 if (fileArr[x-1] != null)
                 {
-                    thincemillenium.Add(fileArr[x-1].ToString());
+                    storageDirs.Add(fileArr[x-1].ToString());
                 }
             }
-            sStorageDir = thincemillenium[0];
+            sStorageDir = storageDirs[0];
 
             CrossDownloadManager.Current.PathNameForDownloadedFile = file =>
             {
-                var name = System.Linq.Enumerable.Last< string> (Android.Net.Uri.Parse(file.Url).Path.Split('/'));
-                var storageDir = sStorageDir;
-                return System.IO.Path.Combine(storageDir,name);
+                var name = Android.Net.Uri.Parse(file.Url).Path.Split('/').Last();
+                return System.IO.Path.Combine(sStorageDir,name);
             };
         }
 
