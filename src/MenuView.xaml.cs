@@ -70,10 +70,10 @@ namespace Dalrero
                 {
                     Tabbers[iCount].UnFocus();
                     Tabbers[iCount + 1].Focus();
-                    var iNextID = Tabbers[iCount + 1].TabIndex;
+                    var iNextTabIndex = Tabbers[iCount + 1].TabIndex;
                     // TabIndex 100 to 999 marks a channel row (101, 102 and so on). Only those
                     // rows get row styling and are scrolled into view.
-                    if (iNextID >= 100 && iNextID < 1000)
+                    if (iNextTabIndex >= 100 && iNextTabIndex < 1000)
                     {
                         var mcThis = Tabbers[iCount + 1].TabMenu;
                         mcThis.SetFocused();
@@ -108,8 +108,8 @@ namespace Dalrero
                 {
                     Tabbers[iCount].UnFocus();
                     Tabbers[iCount - 1].Focus();
-                    var iNextID = Tabbers[iCount - 1].TabIndex;
-                    if (iNextID >= 100 && iNextID < 1000)
+                    var iNextTabIndex = Tabbers[iCount - 1].TabIndex;
+                    if (iNextTabIndex >= 100 && iNextTabIndex < 1000)
                     {
                         var mcThis = Tabbers[iCount - 1].TabMenu;
                         mcThis.SetFocused();
@@ -195,8 +195,7 @@ namespace Dalrero
         /// </summary>
         public void ScrollToView(View ChildView, ScrollView scrollView)
         {
-            var tap = (Element)ChildView;
-            scrollView.ScrollToAsync(tap, ScrollToPosition.Start, true);
+            scrollView.ScrollToAsync(ChildView, ScrollToPosition.Start, true);
         }
 
         /// <summary>
@@ -206,20 +205,19 @@ namespace Dalrero
         public void SetGrid()
         {
             slItems.Children.Clear();
-            StackLayout slAdd = new StackLayout
+            StackLayout slLogo = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.Start,
                 WidthRequest = 230
             };
-            slAdd.Children.Add(new Image
+            slLogo.Children.Add(new Image
             {
                 WidthRequest = 230,
                 Source = "watchafull.png",
                 Aspect = Aspect.AspectFit
             });
-            slAdd.Children.Add(LoadChannelsInd);
-            StackLayout slLogo = slAdd;
+            slLogo.Children.Add(LoadChannelsInd);
             slItems.Children.Add(slLogo);
 
             bool hasBack = false;
@@ -243,53 +241,53 @@ namespace Dalrero
             }
 
 
-            MenuNext mnTopNext = new MenuNext(appController);
-            mnTopNext.SetButtons(hasBack, hasNext);
+            MenuNext mnBottomNext = new MenuNext(appController);
+            mnBottomNext.SetButtons(hasBack, hasNext);
             // One tap recognizer for back and one for next are shared by both bars, so a tap on
             // either bar does the same thing.
-            TapGestureRecognizer previousTapTop = new TapGestureRecognizer();
-            previousTapTop.Tapped += (s, e) =>
+            TapGestureRecognizer previousTap = new TapGestureRecognizer();
+            previousTap.Tapped += (s, e) =>
             {
                 GetChannelList(appController.iChannelPage - 1);
             };
-            previousTapTop.NumberOfTapsRequired = 1;
-            mnTopNext.btnBack.GestureRecognizers.Clear();
-            mnTopNext.btnNext.GestureRecognizers.Clear();
-            mnTopNext.lblBack.GestureRecognizers.Clear();
-            mnTopNext.lblNext.GestureRecognizers.Clear();
-            mnTopNext.btnBack.GestureRecognizers.Add(previousTapTop);
-            mnTopNext.lblBack.GestureRecognizers.Add(previousTapTop);
-            TapGestureRecognizer nextTapTop = new TapGestureRecognizer();
-            nextTapTop.Tapped += (s, e) =>
-            {
-                GetChannelList(appController.iChannelPage + 1);
-            };
-            nextTapTop.NumberOfTapsRequired = 1;
-            mnTopNext.btnNext.GestureRecognizers.Add(nextTapTop);
-            mnTopNext.lblNext.GestureRecognizers.Add(nextTapTop);
-
-            MenuNext mnBottomNext = new MenuNext(appController);
-            mnBottomNext.SetButtons(hasBack, hasNext);
+            previousTap.NumberOfTapsRequired = 1;
             mnBottomNext.btnBack.GestureRecognizers.Clear();
             mnBottomNext.btnNext.GestureRecognizers.Clear();
             mnBottomNext.lblBack.GestureRecognizers.Clear();
             mnBottomNext.lblNext.GestureRecognizers.Clear();
-            mnBottomNext.btnBack.GestureRecognizers.Add(previousTapTop);
-            mnBottomNext.lblBack.GestureRecognizers.Add(previousTapTop);
-            mnBottomNext.btnNext.GestureRecognizers.Add(nextTapTop);
-            mnBottomNext.lblNext.GestureRecognizers.Add(nextTapTop);
+            mnBottomNext.btnBack.GestureRecognizers.Add(previousTap);
+            mnBottomNext.lblBack.GestureRecognizers.Add(previousTap);
+            TapGestureRecognizer nextTap = new TapGestureRecognizer();
+            nextTap.Tapped += (s, e) =>
+            {
+                GetChannelList(appController.iChannelPage + 1);
+            };
+            nextTap.NumberOfTapsRequired = 1;
+            mnBottomNext.btnNext.GestureRecognizers.Add(nextTap);
+            mnBottomNext.lblNext.GestureRecognizers.Add(nextTap);
 
-            // TabIndex 1 and 2 are the bar above the channels. Their focus styling goes to
-            // mnBottomNext, which is the bar added to the layout at the top.
-            Tabber tbTopBack = new Tabber("Back", 1, mnBottomNext.btnBack);
+            MenuNext mnTopNext = new MenuNext(appController);
+            mnTopNext.SetButtons(hasBack, hasNext);
+            mnTopNext.btnBack.GestureRecognizers.Clear();
+            mnTopNext.btnNext.GestureRecognizers.Clear();
+            mnTopNext.lblBack.GestureRecognizers.Clear();
+            mnTopNext.lblNext.GestureRecognizers.Clear();
+            mnTopNext.btnBack.GestureRecognizers.Add(previousTap);
+            mnTopNext.lblBack.GestureRecognizers.Add(previousTap);
+            mnTopNext.btnNext.GestureRecognizers.Add(nextTap);
+            mnTopNext.lblNext.GestureRecognizers.Add(nextTap);
+
+            // TabIndex 1 and 2 are the bar above the channels, and their focus styling goes to
+            // mnTopNext.
+            Tabber tbTopBack = new Tabber("Back", 1, mnTopNext.btnBack);
             tbTopBack.RunCommand = new Command(obj => { GetChannelList(appController.iChannelPage - 1); });
-            tbTopBack.vOtherView = mnTopNext.lblBack;
-            tbTopBack.TabNextButton = mnBottomNext;
+            tbTopBack.vOtherView = mnBottomNext.lblBack;
+            tbTopBack.TabNextButton = mnTopNext;
 
-            Tabber tbTopNext = new Tabber("Next", 2, mnBottomNext.btnNext);
+            Tabber tbTopNext = new Tabber("Next", 2, mnTopNext.btnNext);
             tbTopNext.RunCommand = new Command(obj => { GetChannelList(appController.iChannelPage + 1); });
-            tbTopNext.vOtherView = mnTopNext.lblNext;
-            tbTopNext.TabNextButton = mnBottomNext;
+            tbTopNext.vOtherView = mnBottomNext.lblNext;
+            tbTopNext.TabNextButton = mnTopNext;
             // Only the buttons actually shown become key stops, so focus never lands on a hidden
             // button.
             if (hasBack)
@@ -301,7 +299,7 @@ namespace Dalrero
                 Tabbers.Add(tbTopNext);
             }
 
-            slItems.Children.Add(mnBottomNext);
+            slItems.Children.Add(mnTopNext);
 
             // Channel rows use TabIndex i + 100, where i counts from 1. This keeps them between
             // the top bar (1, 2) and the bottom bar (1000, 1001).
@@ -340,22 +338,21 @@ namespace Dalrero
                 Tabbers.Add(tbThis);
             }
 
-            // mnTopNext is the bar added last, under the channel rows. Its labels are the scroll
-            // targets for the back and next entries.
-            slItems.Children.Add(mnTopNext);
+            // mnBottomNext is the bar added last, under the channel rows. Its labels are the
+            // scroll targets for the back and next entries.
+            slItems.Children.Add(mnBottomNext);
 
             // TabIndex 1000 and 1001 sit above every channel row's range, so these entries always
-            // come last.
-            // Their focus styling goes to mnTopNext, the bar under the channel rows.
-            Tabber tbBottomBack = new Tabber("Back", 1000, mnTopNext.btnBack);
+            // come last. Their focus styling goes to mnBottomNext.
+            Tabber tbBottomBack = new Tabber("Back", 1000, mnBottomNext.btnBack);
             tbBottomBack.RunCommand = new Command(obj => { GetChannelList(appController.iChannelPage - 1); });
-            tbBottomBack.vOtherView = mnTopNext.lblBack;
-            tbBottomBack.TabNextButton = mnTopNext;
+            tbBottomBack.vOtherView = mnBottomNext.lblBack;
+            tbBottomBack.TabNextButton = mnBottomNext;
 
-            Tabber tbBottomNext = new Tabber("Next", 1001, mnTopNext.btnNext);
+            Tabber tbBottomNext = new Tabber("Next", 1001, mnBottomNext.btnNext);
             tbBottomNext.RunCommand = new Command(obj => { GetChannelList(appController.iChannelPage + 1); });
-            tbBottomNext.vOtherView = mnTopNext.lblNext;
-            tbBottomNext.TabNextButton = mnTopNext;
+            tbBottomNext.vOtherView = mnBottomNext.lblNext;
+            tbBottomNext.TabNextButton = mnBottomNext;
             if (hasBack)
             {
                 Tabbers.Add(tbBottomBack);
