@@ -292,52 +292,52 @@ namespace Dalrero
             // built again. MenuButton starts focused.
             Tabbers = new List<Tabber>();
 
-            double iHeight = App.ScreenHeight;
-            double iWidth = App.ScreenWidth;
+            double dHeight = App.ScreenHeight;
+            double dWidth = App.ScreenWidth;
 
             // Layout is always landscape, with the longer side taken as width. A 1080 x 1920
             // report becomes width 1920 and height 1080.
-            if (iWidth < iHeight)
+            if (dWidth < dHeight)
             {
-                iHeight = App.ScreenWidth;
-                iWidth = App.ScreenHeight;
+                dHeight = App.ScreenWidth;
+                dWidth = App.ScreenHeight;
             }
 
-            dScreenWidth = iWidth;
-            dScreenHeight = iHeight;
+            dScreenWidth = dWidth;
+            dScreenHeight = dHeight;
 
-            MenuBack.HeightRequest = iHeight * 0.15;
-            MenuButton.HeightRequest = iHeight * 0.14;
+            MenuBack.HeightRequest = dHeight * 0.15;
+            MenuButton.HeightRequest = dHeight * 0.14;
             // The menu button keeps a 1.687 to 1 width-to-height ratio. At height 720 it is 100.8
             // high and (int)170.05 = 170 wide.
-            MenuButton.WidthRequest = (int)((iHeight * 0.14) * 1.687);
+            MenuButton.WidthRequest = (int)((dHeight * 0.14) * 1.687);
 
-            LogoName.HeightRequest = iHeight * 0.14;
-            LogoName.WidthRequest = iWidth * 0.25;
+            LogoName.HeightRequest = dHeight * 0.14;
+            LogoName.WidthRequest = dWidth * 0.25;
 
-            SearchGlass.WidthRequest = iHeight * 0.14;
-            SearchGlass.HeightRequest = iHeight * 0.14;
-            SearchBarEntry.HeightRequest = iHeight * 0.14;
-            SearchBarEntry.WidthRequest = iWidth * 0.19;
+            SearchGlass.WidthRequest = dHeight * 0.14;
+            SearchGlass.HeightRequest = dHeight * 0.14;
+            SearchBarEntry.HeightRequest = dHeight * 0.14;
+            SearchBarEntry.WidthRequest = dWidth * 0.19;
 
-            LoginButton.HeightRequest = iHeight * 0.14;
-            LoginButton.WidthRequest = iWidth * 0.17;
+            LoginButton.HeightRequest = dHeight * 0.14;
+            LoginButton.WidthRequest = dWidth * 0.17;
 
-            SignupButton.HeightRequest = iHeight * 0.14;
-            SignupButton.WidthRequest = iWidth * 0.17;
+            SignupButton.HeightRequest = dHeight * 0.14;
+            SignupButton.WidthRequest = dWidth * 0.17;
 
             // This placeholder height of 1.5 screens holds until CheckChannelVideos sizes the
             // content from the video count.
-            ContentVertical.HeightRequest = iHeight + (iHeight * 0.5);
+            ContentVertical.HeightRequest = dHeight + (dHeight * 0.5);
 
-            ListOfVideosBase.HeightRequest = iHeight;
+            ListOfVideosBase.HeightRequest = dHeight;
 
-            VideosGrid.HeightRequest = iHeight;
+            VideosGrid.HeightRequest = dHeight;
 
             // The font size is 3.5% of the screen height, which is 25.2 at 720.
-            AvailableCredits.FontSize = (iHeight * 0.035);
-            AvailableCredits.HeightRequest = iHeight * 0.14;
-            AvailableCredits.WidthRequest = iWidth * 0.13;
+            AvailableCredits.FontSize = (dHeight * 0.035);
+            AvailableCredits.HeightRequest = dHeight * 0.14;
+            AvailableCredits.WidthRequest = dWidth * 0.13;
 
             // Create the tabbers
             Tabbers.Add(new Tabber("MenuButton", 1, MenuButtonBorder));
@@ -455,19 +455,15 @@ namespace Dalrero
             ConnectionResult cres = await appController.sSync.IsConnected();
             appController.isConnected = cres.IsSuccess;
 
-            TimeSpan ts;
             DateTime dtNow = DateTime.Now;
             DateTime dtServer = cres.ServerDateTime;
-            ts = dtNow - dtServer;
             // This is the number of hours local time is ahead of the server, to one decimal. Local
             // 14:30 against server 12:00 is 150 minutes, stored as 2.5. A negative value means the
             // server is ahead.
-            double iDiff = ts.TotalMinutes;
+            double dMinutes = (dtNow - dtServer).TotalMinutes;
 
             // Difference in hours, rounded to one decimal
-            double modulus = Math.Round((iDiff / 60), 1);
-
-            appController.dTimeDifference = modulus;
+            appController.dTimeDifference = Math.Round(dMinutes / 60, 1);
 
             if (appController.isConnected)
             {
@@ -539,9 +535,8 @@ namespace Dalrero
                 StartLoading();
 
                 List<Video> reqVideoList = await appController.sSync.GetListOfVideosForChannel(iChannelID, iPage, appController.CurrentUser.iUserID);
-                var enumVidList = reqVideoList;
 
-                CurrentVideoList = enumVidList;
+                CurrentVideoList = reqVideoList;
 
                 VideosGrid.Children.Clear();
                 // The stops of the videos cleared above go with them.
@@ -551,15 +546,15 @@ namespace Dalrero
                 int iNumVideos = 0;
                 // The total comes from the first entry. An empty page leaves it at 0, so Next is
                 // hidden.
-                if (enumVidList.Count > 0)
+                if (reqVideoList.Count > 0)
                 {
-                    iNumVideos = enumVidList[0].iMaxNumVideos;
+                    iNumVideos = reqVideoList[0].iMaxNumVideos;
                 }
 
                 // setup grid : iColumnCount = number of columns for your Grid
                 int iColumnCount = 1;
-                int iRowCount = enumVidList.Count / iColumnCount;
-                int iColCnt = enumVidList.Count - (iRowCount * iColumnCount);
+                int iRowCount = reqVideoList.Count / iColumnCount;
+                int iColCnt = reqVideoList.Count - (iRowCount * iColumnCount);
 
                 // Each row is 16% of the screen height, with six rows of slack over the video
                 // count. At height 720 with 7 videos this gives 115.2 * 13 = 1497.6.
@@ -592,18 +587,18 @@ namespace Dalrero
 
                     // iterate through each view and place it in the correct grid position.
                     // rowCount and colIndex will act as our cursor
-                    for (var i = 0; i < enumVidList.Count; i++)
+                    for (var i = 0; i < reqVideoList.Count; i++)
                     {
                         // With one column, rowCount equals i and colIndex is always 0. Tab indexes
                         // start at 100 so every video entry passes the >= 100 check in KeyPressed
                         // that scrolls it into view, and all of them sort after MenuButton's index
                         // 1.
-                        var numViews = enumVidList.Count;
+                        var numViews = reqVideoList.Count;
                         var rowCount = (i / iColumnCount);
                         var colIndex = i - (rowCount * iColumnCount);
 
                         // add the child using our cursor position as reference then increment our cursor
-                        VideosGrid.Children.Add(GetGridVid(enumVidList[i], dScreenWidth, dScreenHeight, i + 100), colIndex, rowCount + 2);
+                        VideosGrid.Children.Add(GetGridVid(reqVideoList[i], dScreenWidth, dScreenHeight, i + 100), colIndex, rowCount + 2);
 
                     }
 
@@ -705,7 +700,7 @@ namespace Dalrero
                     VideosGrid.Children.Add(leftButton, 0, 1);
                     // The lower bar goes below the last video. With 7 videos they fill rows 2 to 8
                     // and this bar lands in row 9.
-                    VideosGrid.Children.Add(rightButton, 0, enumVidList.Count + 2);
+                    VideosGrid.Children.Add(rightButton, 0, reqVideoList.Count + 2);
 
                 }
 
@@ -718,8 +713,7 @@ namespace Dalrero
             // While the slide menu is open it receives all keys, and page focus stays where it is.
             if (SlideMenu.IsShown)
             {
-                MenuView _menu = (MenuView)SlideMenu;
-                _menu.KeyPressed(sKey);
+                ((MenuView)SlideMenu).KeyPressed(sKey);
             }
             else
             {
@@ -748,11 +742,9 @@ namespace Dalrero
                         Tabbers[iTab].UnFocus();
                         Tabbers[iTab + 1].Focus();
 
-                        int iTemp = Tabbers[iTab + 1].TabIndex;
-
                         // Only grid entries are scrolled to, because MenuButton sits in the header
                         // outside ContentBase.
-                        if (iTemp >= 100)
+                        if (Tabbers[iTab + 1].TabIndex >= 100)
                         {
                             ScrollToView(Tabbers[iTab + 1].BorderView, ContentBase);
                         }
@@ -782,9 +774,7 @@ namespace Dalrero
                         Tabbers[iTab].UnFocus();
                         Tabbers[iTab - 1].Focus();
 
-                        int iTemp = Tabbers[iTab - 1].TabIndex;
-
-                        if (iTemp >= 100)
+                        if (Tabbers[iTab - 1].TabIndex >= 100)
                         {
                             ScrollToView(Tabbers[iTab - 1].BorderView, ContentBase);
                         }
@@ -811,9 +801,7 @@ namespace Dalrero
                         Tabbers[iTab].UnFocus();
                         Tabbers[iTab - 1].Focus();
 
-                        int iTemp = Tabbers[iTab - 1].TabIndex;
-
-                        if (iTemp >= 100)
+                        if (Tabbers[iTab - 1].TabIndex >= 100)
                         {
                             ScrollToView(Tabbers[iTab - 1].BorderView, ContentBase);
                         }
@@ -841,9 +829,7 @@ namespace Dalrero
                         Tabbers[iTab].UnFocus();
                         Tabbers[iTab + 1].Focus();
 
-                        int iTemp = Tabbers[iTab + 1].TabIndex;
-
-                        if (iTemp >= 100)
+                        if (Tabbers[iTab + 1].TabIndex >= 100)
                         {
                             ScrollToView(Tabbers[iTab + 1].BorderView, ContentBase);
                         }
@@ -871,8 +857,7 @@ namespace Dalrero
         {
             // This aligns the entry's top with the top of the viewport, animated. The scroll is
             // not awaited.
-            var point = (ChildView as Element);
-            scrollView.ScrollToAsync(point, ScrollToPosition.Start, true);
+            scrollView.ScrollToAsync(ChildView, ScrollToPosition.Start, true);
         }
 
         public Command LaunchMenu
