@@ -131,15 +131,9 @@ namespace Dalrero
 
         public void ScrollToView(View ChildView, ScrollView scrollView)
         {
-            ScrollToPosition pos;
-
-            Element e = ChildView;
-
-            pos = ScrollToPosition.Start;
-
             // Scrolls so the tile's top lines up with the top of the view, animated. The scroll is
             // not awaited.
-            scrollView.ScrollToAsync(e, pos, true);
+            scrollView.ScrollToAsync(ChildView, ScrollToPosition.Start, true);
         }
 
         public bool KeyPressed(string sKey)
@@ -155,8 +149,7 @@ namespace Dalrero
             // page only when neither is shown.
             if (SlideMenu.IsShown)
             {
-                MenuView sm = ((MenuView)SlideMenu);
-                sm.KeyPressed(sKey);
+                ((MenuView)SlideMenu).KeyPressed(sKey);
             }
             else if (isShowingLogin)
             {
@@ -195,11 +188,9 @@ namespace Dalrero
                             SearchBarEntry.Unfocus();
                         }
 
-                        int iForCountIndex = tabList[iSelected + 1].TabIndex;
-
                         // Indices of 100 and up belong to video tiles. Only those carry a
                         // FeatureView that needs its own focus look and a scroll into view.
-                        if (iForCountIndex >= 100)
+                        if (tabList[iSelected + 1].TabIndex >= 100)
                         {
                             FeatureView fc = tabList[iSelected + 1].TabFeature;
                             fc.SetFocused();
@@ -240,9 +231,7 @@ namespace Dalrero
                             SearchBarEntry.Unfocus();
                         }
 
-                        int iForCountIndex = tabList[iSelected - 1].TabIndex;
-
-                        if (iForCountIndex >= 100)
+                        if (tabList[iSelected - 1].TabIndex >= 100)
                         {
                             FeatureView fc = tabList[iSelected - 1].TabFeature;
                             fc.SetFocused();
@@ -284,9 +273,7 @@ namespace Dalrero
                             SearchBarEntry.Unfocus();
                         }
 
-                        int iForCountIndex = tabList[iSelected - 1].TabIndex;
-
-                        if (iForCountIndex >= 100)
+                        if (tabList[iSelected - 1].TabIndex >= 100)
                         {
                             FeatureView fc = tabList[iSelected - 1].TabFeature;
                             fc.SetFocused();
@@ -325,9 +312,7 @@ namespace Dalrero
                             SearchBarEntry.Unfocus();
                         }
 
-                        int iForCountIndex = tabList[iSelected + 1].TabIndex;
-
-                        if (iForCountIndex >= 100)
+                        if (tabList[iSelected + 1].TabIndex >= 100)
                         {
                             FeatureView fc = tabList[iSelected + 1].TabFeature;
                             fc.SetFocused();
@@ -998,7 +983,7 @@ namespace Dalrero
 
 
                     RowDefinitionCollection RowCollection = new RowDefinitionCollection();
-                    for (int yasix = 0; yasix < iYAxis + 1; yasix++)
+                    for (int y = 0; y < iYAxis + 1; y++)
                     {
                         RowDefinition rd = new RowDefinition();
                         rd.Height = new GridLength(dScreenHeight * 0.3, GridUnitType.Absolute);
@@ -1006,7 +991,7 @@ namespace Dalrero
                     }
 
                     ColumnDefinitionCollection ColumnCollection = new ColumnDefinitionCollection();
-                    for (int xasix = 0; xasix < iXAxis; xasix++)
+                    for (int x = 0; x < iXAxis; x++)
                     {
                         ColumnDefinition cd = new ColumnDefinition();
                         cd.Width = new GridLength(dScreenWidth * 0.32, GridUnitType.Absolute);

@@ -294,8 +294,7 @@ namespace Dalrero
 
             if (this.SlideMenu.IsShown)
             {
-                MenuView vwMenu = (MenuView)this.SlideMenu;
-                vwMenu.KeyPressed(sKey);
+                ((MenuView)this.SlideMenu).KeyPressed(sKey);
             }
             else if (sKey == "DpadDown")
             {
@@ -314,18 +313,16 @@ namespace Dalrero
                 // the tabbers sorted as 1, 3, 4, 5, 6, focus on 4 (position 2) moves to 5
                 // (position 3). If nothing is focused, tabIndex stays 0, and DpadDown moves focus
                 // from position 0 to position 1.
-                int m = selectables.Max(tb => tb.TabIndex);
+                int iMax = selectables.Max(tb => tb.TabIndex);
 
-                if (tabIndex < m)
+                if (tabIndex < iMax)
                 {
                     selectables[selected].UnFocus();
                     selectables[selected + 1].Focus();
                     // The player is unfocused so remote keys keep coming to this page's tab order.
                     MainPlayer.Unfocus();
 
-                    int tabi = selectables[selected + 1].TabIndex;
-
-                    if (tabi >= 100) //check for features
+                    if (selectables[selected + 1].TabIndex >= 100) //check for features
                     {
                         FeatureView tabFeat = selectables[selected + 1].TabFeature;
                         tabFeat.SetFocused();
@@ -351,18 +348,16 @@ namespace Dalrero
                     }
                 }
 
-                int m = selectables.Max(tb => tb.TabIndex);
-                int n = selectables.Min(tb => tb.TabIndex);
+                int iMax = selectables.Max(tb => tb.TabIndex);
+                int iMin = selectables.Min(tb => tb.TabIndex);
 
-                if (tabIndex > n)
+                if (tabIndex > iMin)
                 {
                     selectables[selected].UnFocus();
                     selectables[selected - 1].Focus();
                     MainPlayer.Unfocus();
 
-                    int tabi = selectables[selected - 1].TabIndex;
-
-                    if (tabi >= 100) //check for features
+                    if (selectables[selected - 1].TabIndex >= 100) //check for features
                     {
                         FeatureView tabFeat = selectables[selected - 1].TabFeature;
                         tabFeat.SetFocused();
@@ -388,18 +383,16 @@ namespace Dalrero
                     }
                 }
 
-                int m = selectables.Max(tb => tb.TabIndex);
-                int n = selectables.Min(tb => tb.TabIndex);
+                int iMax = selectables.Max(tb => tb.TabIndex);
+                int iMin = selectables.Min(tb => tb.TabIndex);
 
-                if (tabIndex > n)
+                if (tabIndex > iMin)
                 {
                     selectables[selected].UnFocus();
                     selectables[selected - 1].Focus();
                     MainPlayer.Unfocus();
 
-                    int tabi = selectables[selected - 1].TabIndex;
-
-                    if (tabi >= 100) //check for features
+                    if (selectables[selected - 1].TabIndex >= 100) //check for features
                     {
                         FeatureView tabFeat = selectables[selected - 1].TabFeature;
                         tabFeat.SetFocused();
@@ -425,17 +418,15 @@ namespace Dalrero
                     }
                 }
 
-                int m = selectables.Max(tb => tb.TabIndex);
+                int iMax = selectables.Max(tb => tb.TabIndex);
 
-                if (tabIndex < m)
+                if (tabIndex < iMax)
                 {
                     selectables[selected].UnFocus();
                     selectables[selected + 1].Focus();
                     MainPlayer.Unfocus();
 
-                    int tabi = selectables[selected + 1].TabIndex;
-
-                    if (tabi >= 100) //check for features
+                    if (selectables[selected + 1].TabIndex >= 100) //check for features
                     {
                         FeatureView tabFeat = selectables[selected + 1].TabFeature;
                         tabFeat.SetFocused();
@@ -1099,9 +1090,10 @@ namespace Dalrero
                             {
 
                                 PopupBuyVideo popBuyV = new PopupBuyVideo(String.Format("You will use {0} Credits to get the video.", vVid.cCost), false, false, appController, vVid);
-                                // When the purchase popup closes, fr re-runs CheckLoggedIn and so
-                                // CheckThisVideo, which picks up isCanView after a purchase.
-                                popBuyV.Disappearing += fr;
+                                // When the purchase popup closes, OnBuyVideoClosed re-runs
+                                // CheckLoggedIn and so CheckThisVideo, which picks up isCanView
+                                // after a purchase.
+                                popBuyV.Disappearing += OnBuyVideoClosed;
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
                                     Navigation.PushPopupAsync(popBuyV);
@@ -1568,8 +1560,8 @@ namespace Dalrero
                 {
                     String email = "TestUser";
                     String password = "aaaa";
-                    Encrypter aes = new Encrypter();
-                    string hashkey = aes.Encrypt(password, email);
+                    Encrypter enc = new Encrypter();
+                    string hashkey = enc.Encrypt(password, email);
                 });
             }
         }
@@ -1592,7 +1584,7 @@ namespace Dalrero
         /// Disappearing handler for the video purchase popup: reloading login state also reloads
         /// the video.
         /// </summary>
-        void fr(object s, EventArgs e)
+        void OnBuyVideoClosed(object s, EventArgs e)
         {
             this.CheckLoggedIn();
         }

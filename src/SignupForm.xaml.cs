@@ -423,11 +423,11 @@ namespace Dalrero {
 
 		public Command HashPassword {
 			get { return new Command (() => {
-					string iga = "Quavitec";
-					string pass = "aaaa";
+					string sID = "Quavitec";
+					string sPassword = "aaaa";
 
-					Encrypter serv = new Encrypter ();
-					string sasa = serv.Encrypt(pass, iga);
+					Encrypter enc = new Encrypter ();
+					string sHash = enc.Encrypt(sPassword, sID);
 
 				}
 			); }
