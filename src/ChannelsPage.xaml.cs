@@ -11,11 +11,11 @@ namespace Dalrero
     public partial class ChannelsPage : MenuContainerPage
     {
         public AppController appController;
-        PopupForgotPass _loginPopup;
+        PopupForgotPass _forgotPassPopup;
         public ChannelsPage()
         {
             InitializeComponent();
-            _loginPopup = new PopupForgotPass();
+            _forgotPassPopup = new PopupForgotPass();
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace Dalrero
         {
             appController = vappCntrl;
             InitializeComponent();
-            _loginPopup = new PopupForgotPass();
+            _forgotPassPopup = new PopupForgotPass();
             // The custom header row takes the place of the navigation bar, so the bar is hidden.
             NavigationPage.SetHasNavigationBar(this, false);
             MenuButton.Command = LaunchMenu;

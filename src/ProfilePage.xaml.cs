@@ -21,9 +21,9 @@ namespace Dalrero
         public AppController appController;
 
         /// <summary>
-        /// The login popup.
+        /// The forgot-password popup.
         /// </summary>
-        PopupForgotPass _loginPopup;
+        PopupForgotPass _forgotPassPopup;
         /// <summary>
         /// Initializes a new instance of the <see cref="ProfilePage"/> class.
         /// </summary>
@@ -33,7 +33,7 @@ namespace Dalrero
 
             // This constructor does not wire the button commands or SlideMenu, and it leaves
             // appController null.
-            _loginPopup = new PopupForgotPass();
+            _forgotPassPopup = new PopupForgotPass();
 
 
         }
@@ -47,14 +47,14 @@ namespace Dalrero
         {
             appController = vappCntrl;
             InitializeComponent();
-			_loginPopup = new PopupForgotPass();
+			_forgotPassPopup = new PopupForgotPass();
 
             NavigationPage.SetHasNavigationBar(this, false);
 
-            ((Button)MenuButton).Command = LaunchMenu;
-            ((Button)LogoName).Command = LaunchMenu;
-            ((Button)LoginButton).Command = LaunchLogin;
-            ((Button)SignupButton).Command = LaunchSignUp;
+            MenuButton.Command = LaunchMenu;
+            LogoName.Command = LaunchMenu;
+            LoginButton.Command = LaunchLogin;
+            SignupButton.Command = LaunchSignUp;
 
             // The menu is built after the commands are set, and the menu receives the same
             // controller instance the page uses.
