@@ -66,49 +66,49 @@ namespace Dalrero
         {
             ThumbnailImage.Source = sImageName;
         }
-        public void SetTopBar(double iWidth, double iHeight, Color cBackgroundColor, Color LineColor)
+        public void SetTopBar(double dWidth, double dHeight, Color cBackgroundColor, Color LineColor)
         {
-            TopBarLayout.HeightRequest = iHeight;
-            TopBarLayout.WidthRequest = iWidth;
+            TopBarLayout.HeightRequest = dHeight;
+            TopBarLayout.WidthRequest = dWidth;
             TopBarLayout.BackgroundColor = cBackgroundColor;
             // Records this colour so unfocusing returns both bars to the top bar's colour, even
             // when the bottom bar was set differently.
             NormalStateColor = cBackgroundColor;
 
-            HeaderLine.WidthRequest = iWidth;
+            HeaderLine.WidthRequest = dWidth;
             HeaderLine.BackgroundColor = LineColor;
 
         }
-        public void SetChannelName(string sText, double iHeight, double iFontSize, Color TextColor)
+        public void SetChannelName(string sText, double dHeight, double dFontSize, Color TextColor)
         {
             ChannelNameLabel.Text = sText;
-            ChannelNameLabel.HeightRequest = iHeight;
-            ChannelNameLabel.FontSize = iFontSize;
+            ChannelNameLabel.HeightRequest = dHeight;
+            ChannelNameLabel.FontSize = dFontSize;
             ChannelNameLabel.TextColor = TextColor;
 
         }
-        public void SetBottomBar(double iWidth, double iHeight, Color cBackgroundColor, Color LineColor)
+        public void SetBottomBar(double dWidth, double dHeight, Color cBackgroundColor, Color LineColor)
         {
-            BottomBarLayout.HeightRequest = iHeight;
-            BottomBarLayout.WidthRequest = iWidth;
+            BottomBarLayout.HeightRequest = dHeight;
+            BottomBarLayout.WidthRequest = dWidth;
             BottomBarLayout.BackgroundColor = cBackgroundColor;
 
-            FooterLine.WidthRequest = iWidth;
+            FooterLine.WidthRequest = dWidth;
             FooterLine.BackgroundColor = LineColor;
         }
-        public void SetVideoNameLabel(string sText, double iHeight, double iFontSize, Color TextColor)
+        public void SetVideoNameLabel(string sText, double dHeight, double dFontSize, Color TextColor)
         {
             VideoNameLabel.Text = sText;
-            VideoNameLabel.HeightRequest = iHeight;
-            VideoNameLabel.FontSize = iFontSize;
+            VideoNameLabel.HeightRequest = dHeight;
+            VideoNameLabel.FontSize = dFontSize;
             VideoNameLabel.TextColor = TextColor;
 
         }
-        public void SetDateLabel(string sText, double iHeight, double iFontSize, Color TextColor)
+        public void SetDateLabel(string sText, double dHeight, double dFontSize, Color TextColor)
         {
             DateLabel.Text = sText;
-            DateLabel.HeightRequest = iHeight;
-            DateLabel.FontSize = iFontSize;
+            DateLabel.HeightRequest = dHeight;
+            DateLabel.FontSize = dFontSize;
             DateLabel.TextColor = TextColor;
 
         }
